@@ -1,0 +1,3 @@
+namespace CYNORIA {
+    public enum ComponentState { Created, Initialized, Ready };
+}

@@ -1,0 +1,7 @@
+namespace CYNORIA
+{
+    public static class FWGameState
+    {
+        public static eFWGameState GameState;
+    }
+}

@@ -1,0 +1,3 @@
+namespace CYNORIA {
+    public enum eFWGameState { STARTING, INITIALIZING, LOADGRAPHICS, RUNNING };
+}
