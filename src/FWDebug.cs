@@ -103,7 +103,7 @@ namespace CYNORIA {
 			m_Logs.Add(ls.ID, ls);
 			string file = "Log_" + m_BaseTime.ToString("yyyy_MM_ddTHH_mm_ss") + "_" + ls.ID + ".rtf";
 			try {
-				string dir = string.Format("{0}\\Selnenia Entertainment\\My Ivy League Baby\\Logs",
+				string dir = string.Format("{0}/Selnenia Entertainment/My Ivy League Baby/Logs",
 					Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData));
 				if (!Directory.Exists(dir)) {
 					Directory.CreateDirectory(dir);
@@ -120,7 +120,7 @@ namespace CYNORIA {
 						}
 					}
 				}
-				_Start(string.Format("{0}\\{1}", dir, file), ls);
+				_Start(string.Format("{0}/{1}", dir, file), ls);
 			} catch (Exception) {
 
 				DebugLevel = -1;

@@ -2,15 +2,12 @@ using System;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Audio;
 using Microsoft.Xna.Framework.Content;
-using Microsoft.Xna.Framework.GamerServices;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
-using Microsoft.Xna.Framework.Storage;
 
 using CYNORIA;
 using CYNORIA.FWInput;
 using CYNORIA.FWText;
-using CYNORIA.FWScene;
 using CYNORIA.FWTextures;
 
 namespace CYNORIA.FWGui

@@ -27,7 +27,7 @@ public class FWAnimation {
 		get { return this.m_ePlaySounds; } 
 		set { 
 			this.m_ePlaySounds = value;
-			if (this.m_ePlaySounds == FWTextureSounds.NONE) {
+			if (this.m_ePlaySounds == FWTextureSounds.MUTE) {
 				this.StopSounds();
 				}
 			}

@@ -48,7 +48,7 @@ namespace CYNORIA
                         {
                             System.IO.Directory.CreateDirectory("ScreenShots");
                         }
-                        string filename = "ScreenShots\\ScreenShot_" + System.DateTime.Now.ToString("yyyy_MM_ddTHH_mm_ss") + ".bmp";
+                        string filename = "ScreenShots/ScreenShot_" + System.DateTime.Now.ToString("yyyy_MM_ddTHH_mm_ss") + ".bmp";
                         resolveTexture.Save(filename, Microsoft.Xna.Framework.Graphics.ImageFileFormat.Bmp);
                         resolveTexture.Dispose();
                     }

@@ -107,7 +107,7 @@ namespace TorvaVel
                         m_iAnimationRunning = 0;
                         m_fDelayTime = m_slLetters[m_sCurrentLetter].AnimationTime;
                         m_fAnimationStart += m_slLetters[m_sCurrentLetter].LetterAnimationStart;
-                        Vector2 pos = m_slLetters[m_sCurrentLetter].FinalPosition;
+                        Rectangle pos = m_slLetters[m_sCurrentLetter].FinalPosition;
                     }
                     else
                     {

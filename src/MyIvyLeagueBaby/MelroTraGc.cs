@@ -3,14 +3,12 @@ using System.Collections.Generic;
 using CYNORIA;
 using CYNORIA.FWAudio;
 using CYNORIA.FWGui;
-using CYNORIA.FWParticle;
 using CYNORIA.FWText;
 using CYNORIA.FWTextures;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Content;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
-using Microsoft.Xna.Framework.Storage;
 using System.Xml;
 using CYNORIA.FWInput;
 

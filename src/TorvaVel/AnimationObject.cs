@@ -7,14 +7,10 @@ using System.Windows.Forms;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Audio;
 using Microsoft.Xna.Framework.Content;
-using Microsoft.Xna.Framework.GamerServices;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
-using Microsoft.Xna.Framework.Net;
-using Microsoft.Xna.Framework.Storage;
 
 using CYNORIA;
-using CYNORIA.FWDisplay;
 using CYNORIA.FWInput;
 using CYNORIA.FWTextures;
 using CYNORIA.FWGui;

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
-using Microsoft.Xna.Framework.Storage;
 using Microsoft.Xna.Framework.Content;
 
 using System.Xml;
@@ -696,7 +695,7 @@ namespace TorvaVel
         public override void Initialize()
         {
             m_sFileName = System.Environment.GetFolderPath(System.Environment.SpecialFolder.LocalApplicationData);
-            m_sFileName += "\\Selnenia Entertainment\\My Ivy League Baby\\"+Name+" StatsFile.";
+            m_sFileName += "/Selnenia Entertainment/My Ivy League Baby/"+Name+" StatsFile.";
 
             m_GameRecord = new GameRecord();
 

@@ -5,7 +5,7 @@ namespace CYNORIA
 	/// </summary>
 	public static class GameConfig
 	{
-		private const string CONFIGURATION = "\\Configuration.xml";
+		private const string CONFIGURATION = "/Configuration.xml";
 		
 		// Xml document information.
 		private static System.Xml.XmlDocument						m_xml;
@@ -184,14 +184,14 @@ namespace CYNORIA
 
 			// check selnenia in the my games directory.
 			FWDebug.Info("Check for Selnenia.");
-			m_sMyGames += "\\Selnenia Entertainment";
+			m_sMyGames += "/Selnenia Entertainment";
 			if(!System.IO.Directory.Exists(m_sMyGames))
 			{
 				System.IO.Directory.CreateDirectory(m_sMyGames);
 			}
 			// check My Ivy League Baby in my games directory.
 			FWDebug.Info("Check for My Ivy League Baby.");
-			m_sMyGames += "\\My Ivy League Baby";
+			m_sMyGames += "/My Ivy League Baby";
 			if(!System.IO.Directory.Exists(m_sMyGames))
 			{
 				System.IO.Directory.CreateDirectory(m_sMyGames);
@@ -202,7 +202,7 @@ namespace CYNORIA
 			m_xml = new System.Xml.XmlDocument();
 			if(!System.IO.File.Exists(m_sMyGames + CONFIGURATION))
 			{
-				m_xml.Load(@"XmlFiles\Configuration.xml");
+				m_xml.Load(@"XmlFiles/Configuration.xml");
 				m_xml.Save( m_sMyGames + CONFIGURATION );
 			}
 			else

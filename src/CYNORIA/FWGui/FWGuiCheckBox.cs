@@ -97,11 +97,11 @@ namespace CYNORIA.FWGui
 
             base.UpdateObject(gameTime, ref bMouse, ref bKeyboard);
 
-            if (bMouse <= FWInputHandleState.None)
+            if (bMouse <= FWInputHandleState.Handling)
             {
                 if (m_State == FWGuiObjectState.Hovering)
                 {
-                    if (m_Input.IsButtonReleased(MouseButtons.LeftButton))
+                    if (m_Input.IsButtonReleased(1))
                     {
                         m_bChecked = !m_bChecked;
                         if (m_bChecked)

@@ -14,7 +14,7 @@ namespace CYNORIA
 		/// <summary>
 		/// The relative location of the configuration xml file
 		/// </summary>
-		private const string CONFIGURATION = @"\XmlFiles\Settings.xml";
+		private const string CONFIGURATION = @"/XmlFiles/Settings.xml";
 		/// <summary>
 		/// The settings xml node name
 		/// </summary>
@@ -47,7 +47,7 @@ namespace CYNORIA
 		/// </summary>
 		static FWSettings(){
 			//Get the full path to the executing assembly
-			_installPath = System.IO.Path.GetDirectoryName(System.Reflection.Assembly.GetExecutingAssembly().GetName().CodeBase);
+			_installPath = System.IO.Path.GetDirectoryName(System.Reflection.Assembly.GetExecutingAssembly().Location);
 
 			if (_installPath.StartsWith("file:"))
 			{

@@ -6,15 +6,11 @@ using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Audio;
 using Microsoft.Xna.Framework.Input;
 using Microsoft.Xna.Framework.Content;
-using Microsoft.Xna.Framework.GamerServices;
-using Microsoft.Xna.Framework.Media;
 
 using CYNORIA;
 using CYNORIA.FWText;
 using CYNORIA.FWInput;
-using CYNORIA.FWLighting;
 using CYNORIA.FWTextures;
-using CYNORIA.FWBatching;
 using System.Xml;
 
 namespace TorvaVel
@@ -259,7 +255,7 @@ namespace TorvaVel
                 }
             }
             if (m_CurrentObject >= 0) m_Objects[m_CurrentObject].Update(gameTime);
-            if (m_FWInput.IsButtonPressed(MouseButtons.right)) m_Particle.EnableEmitter("MouseEmitter");
+            if (m_FWInput.IsButtonPressed(2)) m_Particle.EnableEmitter("MouseEmitter");
             base.Update(gameTime);
         }
         #endregion

@@ -110,9 +110,9 @@ namespace CYNORIA.FWGui
 
             base.UpdateObject(gameTime, ref bMouse, ref bKeyboard);
 
-            if( bMouse <= FWInputHandleState.Block && m_State == FWGuiObjectState.Hovering )
+            if( bMouse <= FWInputHandleState.Handling && m_State == FWGuiObjectState.Hovering )
             {
-                if (m_Input.IsButtonReleased(Buttons.A))
+                if (m_Input.IsButtonReleased(1))
                 {
                     if (Clicked != null)
                     {

@@ -5,10 +5,8 @@ using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 
 using CYNORIA;
-using CYNORIA.FWDataStream;
 using CYNORIA.FWInput;
 using CYNORIA.FWText;
-using CYNORIA.FWWindow;
 
 namespace CYNORIA.FWGui
 {

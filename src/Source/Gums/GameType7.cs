@@ -6,12 +6,10 @@ using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 
 using CYNORIA;
-using CYNORIA.FWData;
 using CYNORIA.FWGui;
 using CYNORIA.FWInput;
 using CYNORIA.FWText;
 using CYNORIA.FWTextures;
-using CYNORIA.FWWindow;
 
 namespace TorvaVel
 {
@@ -103,7 +101,7 @@ namespace TorvaVel
                                 m_lObjects[i].IsSelected = true;
                                 m_bSelected = true;
 
-                                if (!m_bClicked && (m_FWInput.IsButtonDown(Buttons.A) || m_FWInput.IsButtonDown(Buttons.B)))
+                                if (!m_bClicked && (m_FWInput.IsButtonDown(1) || m_FWInput.IsButtonDown(2)))
                                 {
                                     m_bClicked = true;
                                     m_lObjects[i].Activate();

@@ -4,6 +4,7 @@ using System.Linq;
 
 using CYNORIA;
 using CYNORIA.FWGui;
+using FWText = CYNORIA.FWText;
 
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Audio;

@@ -7,7 +7,6 @@ using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Content;
 using Microsoft.Xna.Framework.Input;
-using Microsoft.Xna.Framework.Storage;
 
 using System.Xml;
 using System.Reflection;
@@ -437,7 +436,6 @@ namespace TorvaVel
 
 		public void ChangeGames()
 		{
-			FWQuotz.m_rRecords.Records.Clear();
 
 			XmlDocument doc = new XmlDocument();
 

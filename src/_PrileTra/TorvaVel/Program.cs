@@ -93,7 +93,7 @@ namespace TorvaVel
                     {
                         if (ZenlaNix.ConfigComm.InstallUpdate)
                         {
-                            Process.Start(GameConfig.MyGamesDir + "\\Install.exe");
+                            Process.Start(GameConfig.MyGamesDir + "/Install.exe");
                         }
                         else
                         {

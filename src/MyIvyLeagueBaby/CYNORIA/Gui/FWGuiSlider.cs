@@ -5,8 +5,6 @@ using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Audio;
 using Microsoft.Xna.Framework.Input;
 using Microsoft.Xna.Framework.Content;
-using Microsoft.Xna.Framework.GamerServices;
-using Microsoft.Xna.Framework.Media;
 using System.Xml.Linq;
 
 using CYNORIA;
@@ -196,7 +194,7 @@ namespace CYNORIA.FWGui
 
             if (m_Input.MouseInRect(GlobalBoundary) && bMouse == FWInputHandleState.Handling)
             {
-                if (m_Input.IsButtonDown(MouseButtons.left))
+                if (m_Input.IsButtonDown(1))
                 {
                     if (m_bVertical)
                     {

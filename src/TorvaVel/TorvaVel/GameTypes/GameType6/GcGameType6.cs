@@ -1022,7 +1022,7 @@ namespace TorvaVel
 
             if (m_sText != "")
             {
-                Vector2 v2M = m_fwFont.MeasureText(m_sText, 1f);
+                float v2M = m_fwFont.MeasureText(m_sText, 1f);
                 m_v2TextPosition.X = (m_ScreenWidth / 2f);
                 m_v2TextPosition.Y = (m_ScreenHeight / 2f);
             }
