@@ -30,10 +30,10 @@ namespace CYNORIA
 
             // (1*2) + (3/4)
             // 1*2 + 3/4
-            if (s.Contains("("))
+            while (s.Contains("("))
             {
-                int index = s.IndexOf('(') + 1;
-                int last = s.LastIndexOf(')');
+                int index = s.LastIndexOf('(') + 1;
+                int last = s.IndexOf(')', index);
                 string newString = s.Substring(index, last - index);
                 double result = _AlgebraValue(newString);
                 s = s.Replace("(" + newString + ")", result.ToString());
@@ -63,7 +63,7 @@ namespace CYNORIA
                         number = "";
                     }
                 }
-                else if (s[x] == '0' || s[x] == '1' || s[x] == '2' || s[x] == '3' || s[x] == '4' || s[x] == '5' || s[x] == '6' || s[x] == '7' || s[x] == '8' || s[x] == '9')
+                else if (s[x] == '.' || s[x] == '0' || s[x] == '1' || s[x] == '2' || s[x] == '3' || s[x] == '4' || s[x] == '5' || s[x] == '6' || s[x] == '7' || s[x] == '8' || s[x] == '9')
                 {
                     // Number
                     skip = false;

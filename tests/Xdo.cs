@@ -1,0 +1,38 @@
+using System;
+using System.Diagnostics;
+using System.Threading;
+using System.Windows.Forms;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+/// <summary>
+/// Drives a real window under the X display: input arrives as the window's own key and mouse events.
+/// </summary>
+static class Xdo
+{
+    public static void Send(string title, string args)
+    {
+        ProcessStartInfo info = new ProcessStartInfo("xdotool", "search --sync --name \"^" + title + "$\" windowfocus --sync " + args) { UseShellExecute = false };
+        using (Process p = Process.Start(info)) p.WaitForExit();
+        Thread.Sleep(300);
+    }
+
+    /// <summary>Runs the script beside the message loop that run starts, then closes the first open form.</summary>
+    public static void Drive(Action run, Action script)
+    {
+        Exception error = null;
+        Thread driver = new Thread(() =>
+        {
+            while (Application.OpenForms.Count == 0) Thread.Sleep(50);
+            Form form = Application.OpenForms[0];
+            try { script(); }
+            catch (Exception e) { error = e; }
+            form.BeginInvoke(new Action(form.Close));
+        });
+        driver.Start();
+        run();
+        driver.Join();
+        if (error != null) throw error;
+    }
+}
