@@ -18,6 +18,13 @@ static class Xdo
         Thread.Sleep(300);
     }
 
+    /// <summary>Waits until the condition holds, or fails after five seconds.</summary>
+    public static void Until(Func<bool> condition)
+    {
+        for (int i = 0; i < 100 && !condition(); i++) Thread.Sleep(50);
+        Assert.True(condition());
+    }
+
     /// <summary>Runs the script beside the message loop that run starts, then closes the first open form.</summary>
     public static void Drive(Action run, Action script)
     {

@@ -3,6 +3,7 @@
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
+using System.Linq;
 using System.Windows.Forms;
 using Microsoft.Xna.Framework.Content;
 using Microsoft.Xna.Framework.Graphics;
@@ -154,8 +155,8 @@ namespace Microsoft.Xna.Framework
         public void Run()
         {
             m_Manager.CreateDevice();
-            m_Form.Cursor = IsMouseVisible ? Cursors.Default : new Cursor(new System.Drawing.Bitmap(1, 1).GetHicon());
             m_Form.Show();
+            if (!IsMouseVisible) Cursor.Hide();
             Initialize();
             m_bInitialized = true;
             m_Clock.Start();
@@ -204,20 +205,14 @@ namespace Microsoft.Xna.Framework
 
         protected virtual void Update(GameTime gameTime)
         {
-            List<GameComponent> list = new List<GameComponent>();
-            foreach (IGameComponent c in Components.ToArray())
-                if (c is GameComponent && ((GameComponent)c).Enabled) list.Add((GameComponent)c);
-            list.Sort(delegate(GameComponent a, GameComponent b) { return a.UpdateOrder.CompareTo(b.UpdateOrder); });
-            foreach (GameComponent c in list) c.Update(gameTime);
+            foreach (GameComponent c in Components.ToArray().OfType<GameComponent>().Where(c => c.Enabled).OrderBy(c => c.UpdateOrder).ToArray())
+                c.Update(gameTime);
         }
 
         protected virtual void Draw(GameTime gameTime)
         {
-            List<DrawableGameComponent> list = new List<DrawableGameComponent>();
-            foreach (IGameComponent c in Components.ToArray())
-                if (c is DrawableGameComponent && ((DrawableGameComponent)c).Visible) list.Add((DrawableGameComponent)c);
-            list.Sort(delegate(DrawableGameComponent a, DrawableGameComponent b) { return a.DrawOrder.CompareTo(b.DrawOrder); });
-            foreach (DrawableGameComponent c in list) c.Draw(gameTime);
+            foreach (DrawableGameComponent c in Components.ToArray().OfType<DrawableGameComponent>().Where(c => c.Visible).OrderBy(c => c.DrawOrder).ToArray())
+                c.Draw(gameTime);
         }
 
         protected virtual void OnActivated(object sender, EventArgs args) { if (Activated != null) Activated(this, args); }

@@ -1,5 +1,5 @@
 // Stand-in for the XNA Framework 3.1 game window: a Windows Forms window that shows the back buffer
-// and feeds its own key and mouse events to Keyboard and Mouse.
+// and feeds its own key and mouse button events to Keyboard and Mouse.
 using System;
 using System.Drawing;
 using System.Windows.Forms;
@@ -43,9 +43,8 @@ namespace Microsoft.Xna.Framework
         protected override void OnKeyDown(KeyEventArgs e) { Keyboard.Set(e.KeyCode, true); e.Handled = true; }
         protected override void OnKeyUp(KeyEventArgs e) { Keyboard.Set(e.KeyCode, false); e.Handled = true; }
         protected override bool ProcessDialogKey(System.Windows.Forms.Keys keyData) { return false; }
-        protected override void OnMouseMove(MouseEventArgs e) { Mouse.Move(e.X, e.Y); }
-        protected override void OnMouseDown(MouseEventArgs e) { Mouse.Move(e.X, e.Y); Mouse.Set(e.Button, true); }
-        protected override void OnMouseUp(MouseEventArgs e) { Mouse.Move(e.X, e.Y); Mouse.Set(e.Button, false); }
+        protected override void OnMouseDown(MouseEventArgs e) { Mouse.Set(e.Button, true); }
+        protected override void OnMouseUp(MouseEventArgs e) { Mouse.Set(e.Button, false); }
         protected override void OnActivated(EventArgs e) { base.OnActivated(e); m_Game.RaiseActivated(true); }
         protected override void OnDeactivate(EventArgs e) { base.OnDeactivate(e); Keyboard.Clear(); m_Game.RaiseActivated(false); }
         protected override void OnFormClosing(FormClosingEventArgs e) { m_Game.RaiseExiting(); base.OnFormClosing(e); }

@@ -64,17 +64,25 @@ namespace Microsoft.Xna.Framework.Input
     {
         static MouseState s_State;
 
-        public static MouseState GetState() { return s_State; }
+        // The pointer's position is read from the display, inside the window or not, as XNA does.
+        public static MouseState GetState()
+        {
+            GameForm form = GameForm.Current;
+            if (form != null && form.IsHandleCreated)
+            {
+                System.Drawing.Point p = form.PointToClient(Cursor.Position);
+                s_State.X = p.X;
+                s_State.Y = p.Y;
+            }
+            return s_State;
+        }
 
         public static void SetPosition(int x, int y)
         {
-            Move(x, y);
             GameForm form = GameForm.Current;
-            if (form != null && form.IsHandleCreated && form.Focused)
+            if (form != null && form.IsHandleCreated)
                 Cursor.Position = form.PointToScreen(new System.Drawing.Point(x, y));
         }
-
-        internal static void Move(int x, int y) { s_State.X = x; s_State.Y = y; }
 
         internal static void Set(MouseButtons button, bool down)
         {

@@ -1,0 +1,151 @@
+using System;
+using System.Drawing;
+using System.IO;
+using System.Linq;
+using System.Windows.Forms;
+using System.Xml;
+using CYNORIA;
+using CYNORIA.FWGui;
+using CYNORIA.FWInput;
+using TorvaVel;
+using Xunit;
+using Keys = Microsoft.Xna.Framework.Input.Keys;
+
+public class GameTests
+{
+    const string Title = "GameTorvaVel";
+
+    /// <summary>Runs GameTorvaVel as Program.RunGame does (behind the protector check) with the script beside it.</summary>
+    static void Play(Action<GameTorvaVel> script)
+    {
+        string installPath = FWSettings.Path;
+        Directory.CreateDirectory("Games");
+        GameConfig.LastGame = "";
+        using (GameTorvaVel game = new GameTorvaVel())
+            Xdo.Drive(game.Run, () =>
+            {
+                Xdo.Until(() => Gui(game) != null && Gui(game).GetObject("WinSelectGameType").Visible);
+                script(game);
+            });
+    }
+
+    static IFWGui Gui(GameTorvaVel game) { return (IFWGui)game.Services.GetService(typeof(IFWGui)); }
+    static IFWInput Input(GameTorvaVel game) { return (IFWInput)game.Services.GetService(typeof(IFWInput)); }
+
+    static void Click(int x, int y)
+    {
+        Xdo.Send(Title, "mousemove --window %1 " + x + " " + y + " mousedown 1 sleep 0.2 mouseup 1");
+    }
+
+    [Fact]
+    public void GameTypeButtonTogglesOneButtonPerValidGameSortedByStageAndText()
+    {
+        string installPath = FWSettings.Path;
+        Directory.CreateDirectory("Games");
+        File.WriteAllText("Games/zzB.xml", "<game type=\"1\" text=\"zz Beta\" stage=\"2\" />");
+        File.WriteAllText("Games/zzA.xml", "<game type=\"1\" text=\"zz Alpha\" stage=\"2\" />");
+        File.WriteAllText("Games/zzBad.xml", "<game type=\"1\" stage=\"2\" />");
+        GameConfig.IsLockMouse = false;
+        try
+        {
+            Play(game =>
+            {
+                Assert.Equal(GameConfig.Windowed.Width, game.GraphicsDevice.Viewport.Width);
+                Assert.Equal(GameConfig.Windowed.Height, game.GraphicsDevice.Viewport.Height);
+                FWGuiWindow win = (FWGuiWindow)Gui(game).GetObject("WinSelectGameType");
+                string[] labels = win.GetChildren().OfType<FWGuiButton>().OrderBy(b => b.XPos * 10000 + b.YPos).Select(b => b.Label).ToArray();
+                Assert.Equal(new[] { "zz Alpha", "zz Beta" }, labels.Where(l => l.StartsWith("zz")).ToArray());
+                Assert.Equal(Directory.GetFiles("Games", "*.xml").Length - 1, labels.Length);
+                Assert.True(Gui(game).GetObject("WinLegend").Visible);
+
+                Click(60, 580);
+                Assert.False(win.Visible || Gui(game).GetObject("WinLegend").Visible);
+                Click(60, 580);
+                Assert.True(win.Visible && Gui(game).GetObject("WinLegend").Visible);
+            });
+        }
+        finally
+        {
+            foreach (string f in Directory.GetFiles("Games", "zz*.xml")) File.Delete(f);
+        }
+    }
+
+    [Fact]
+    public void CursorFollowsTheMouseLockedOrNotAndCtrlF11TogglesTheLock()
+    {
+        GameConfig.IsLockMouse = false;
+        GameConfig.MouseSpeed = 2f;
+        Play(game =>
+        {
+            Xdo.Send(Title, "mousemove --window %1 123 234");
+            Assert.Equal(123, Input(game).MouseX);
+            Assert.Equal(234, Input(game).MouseY);
+
+            Xdo.Send(Title, "key --delay 200 ctrl+F11");
+            Assert.True(GameConfig.IsLockMouse);
+            int x = Input(game).MouseX, y = Input(game).MouseY;
+            Xdo.Send(Title, "mousemove_relative -- 30 -20");
+            Assert.Equal(x + 60, Input(game).MouseX);
+            Assert.Equal(y - 40, Input(game).MouseY);
+            Xdo.Send(Title, "mousemove_relative -- -380 -380");
+            Assert.Equal(0, Input(game).MouseX);
+            Assert.Equal(0, Input(game).MouseY);
+        });
+    }
+
+    [Fact]
+    public void CtrlF12SavesWhatTheWindowShows()
+    {
+        Play(game =>
+        {
+            int before = Directory.Exists("ScreenShots") ? Directory.GetFiles("ScreenShots", "ScreenShot_*.bmp").Length : 0;
+            Xdo.Send(Title, "key --delay 200 ctrl+F12");
+            string[] shots = Directory.GetFiles("ScreenShots", "ScreenShot_*.bmp");
+            Assert.Equal(before + 1, shots.Length);
+            using (Bitmap shot = new Bitmap(shots.OrderBy(File.GetLastWriteTime).Last()))
+            {
+                Assert.Equal(new Size(GameConfig.Windowed.Width, GameConfig.Windowed.Height), shot.Size);
+                Assert.Equal(Color.DeepSkyBlue.ToArgb(), shot.GetPixel(400, 200).ToArgb());
+                Assert.NotEqual(Color.DeepSkyBlue.ToArgb(), shot.GetPixel(60, 580).ToArgb());
+            }
+        });
+    }
+
+    [Fact]
+    public void HooksGuardTheWholeGameAndLetGoWhenItEnds()
+    {
+        Play(game =>
+        {
+            Input(game).AnyKeyPressed();
+            Xdo.Send(Title, "keydown ctrl sleep 0.2 keydown Escape");
+            Assert.True(FWInput.IsCtrlDown);
+            Assert.True(Input(game).IsKeyDown(Keys.LeftControl));
+            Assert.False(Input(game).IsKeyDown(Keys.Escape));
+            Assert.True(Input(game).AnyKeyPressed());
+            Xdo.Send(Title, "keyup Escape keyup ctrl");
+        });
+        Assert.False(FWInput.IsCtrlDown);
+
+        bool escape = false;
+        Form form = new Form { Text = "AfterGame", KeyPreview = true };
+        form.KeyDown += delegate(object s, KeyEventArgs e) { escape |= e.KeyCode == System.Windows.Forms.Keys.Escape; };
+        Xdo.Drive(() => Application.Run(form), () => Xdo.Send("AfterGame", "key --delay 200 ctrl+Escape"));
+        Assert.True(escape);
+    }
+
+    [Fact]
+    public void ClosingTheWindowSavesTheConfigurationAndWritesTheLog()
+    {
+        GameConfig.Volume = 0.3f;
+        GameConfig.MouseSpeed = 1.5f;
+        Play(game => { });
+
+        XmlDocument doc = new XmlDocument();
+        doc.Load(GameConfig.MyGamesDir + "/Configuration.xml");
+        Assert.Equal("0.30", doc.DocumentElement.GetAttribute("volume"));
+        Assert.Equal("1.50", doc.DocumentElement.GetAttribute("mouseSpeed"));
+        string log = Directory.GetFiles(GameConfig.MyGamesDir + "/Logs", "Log_*.rtf").OrderBy(File.GetLastWriteTime).Last();
+        using (StreamReader r = new StreamReader(new FileStream(log, FileMode.Open, FileAccess.Read, FileShare.ReadWrite)))
+            Assert.Contains("OnExiting game.", r.ReadToEnd());
+    }
+}
