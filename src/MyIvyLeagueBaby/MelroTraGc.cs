@@ -105,6 +105,7 @@ namespace TorvaVel
 
         // music
         protected string    m_Music = null;
+        protected bool      m_bMusicStarted = false;
 
         protected SpriteBatch   m_SpriteBatch = null;
         protected Matrix m_Matrix = Matrix.Identity;
@@ -210,12 +211,6 @@ namespace TorvaVel
         public override void Initialize()
         {
             FWDebug.Info("Initialize base game.");
-
-            // play the music
-            if (m_Music != null && m_Music != "")
-            {
-                m_AudioStorage.PlaySound(m_Music);
-            }
 
             base.DrawOrder = 0;
             base.UpdateOrder = 10000;
@@ -349,6 +344,13 @@ namespace TorvaVel
 
         public override void Update(GameTime gameTime)
         {
+            // play the music, once the audio storage has loaded the engine
+            if (!m_bMusicStarted && m_Music != null && m_Music != "")
+            {
+                m_bMusicStarted = true;
+                m_AudioStorage.PlaySound(m_Music);
+            }
+
             if (FWInput.IsCtrlDown && m_FWInput.KeyPressed(Keys.F2))
             {
                 if (m_winOptions != null)
