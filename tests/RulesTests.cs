@@ -1,4 +1,10 @@
 using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Xml;
+using CYNORIA.FWAudio;
+using CYNORIA.FWTextures;
 using CYNORIA;
 using Microsoft.Xna.Framework;
 using Xunit;
@@ -41,5 +47,95 @@ public class RulesTests
             rnd.ReCalculate();
             Assert.InRange(rnd.GetFloat, 2f, 8f);
         }
+    }
+}
+
+public class SoundAndEffectRulesTests
+{
+    static XmlElement Xml(string xml)
+    {
+        XmlDocument doc = new XmlDocument();
+        doc.LoadXml(xml);
+        return doc.DocumentElement;
+    }
+
+    static GameTime Step(double seconds) { return new GameTime { ElapsedGameTime = TimeSpan.FromSeconds(seconds) }; }
+
+    /// <summary>A game with the audio storage and the shipped sound banks, as MelroTraGc loads them; cues are written to the writer.</summary>
+    static FWAudioStorage Audio(Game game, StringWriter cues)
+    {
+        string installPath = FWSettings.Path;
+        Console.SetOut(cues);
+        new FWSystemVariables(game);
+        FWAudioStorage audio = new FWAudioStorage(game);
+        audio.LoadAudioEngine(Xml("<audio engine=\"Baby\" file=\"Audio/Baby.xgs\" default=\"Baby/Sounds/Pop\"><wave bank=\"Waves\" file=\"Audio/Baby.xwb\" /><sound bank=\"Sounds\" file=\"Audio/Baby.xsb\" /></audio>"));
+        audio.Update(Step(0));
+        return audio;
+    }
+
+    [Fact]
+    public void SoundPathsNameEngineBankAndCueOrFallBackToTheDefault()
+    {
+        TextWriter console = Console.Out;
+        StringWriter cues = new StringWriter();
+        try
+        {
+            FWAudioStorage audio = Audio(new Game(), cues);
+            audio.PlaySound("Baby/Sounds/Pop");
+            audio.PlaySound("Giggle");
+            audio.PlaySound("Baby/Sounds/Pop/Extra");
+            audio.StopSound("Baby/Sounds/Pop");
+            audio.UnloadAudioEngine("Baby");
+            audio.PlaySound("Baby/Sounds/Pop");
+        }
+        finally { Console.SetOut(console); }
+        Assert.Equal("Cue played: Pop|Cue played: Giggle|Cue stopped: Pop|", cues.ToString().Replace(Environment.NewLine, "|"));
+    }
+
+    [Theory]
+    [InlineData(FWTextureSounds.REPEAT, 3)]
+    [InlineData(FWTextureSounds.MUTE, 1)]
+    public void AnimationFramesLoopAndPlayTheirSounds(FWTextureSounds sounds, int ticks)
+    {
+        TextWriter console = Console.Out;
+        StringWriter cues = new StringWriter();
+        List<int> frames = new List<int>();
+        try
+        {
+            Game game = new Game();
+            Audio(game, cues);
+            FWAnimation anim = new FWAnimation(game, Xml("<animation name=\"a\">"
+                + "<frame id=\"0\" x=\"0\" y=\"0\" width=\"8\" height=\"8\" seconds=\"0.1\" sound=\"Baby/Sounds/Tick\" />"
+                + "<frame id=\"1\" x=\"8\" y=\"0\" width=\"8\" height=\"8\" seconds=\"0.1\" loop=\"0\" /></animation>"));
+            anim.PlaySounds = sounds;
+            float seconds = 0;
+            int frame = 0;
+            for (int i = 0; i < 4; i++)
+            {
+                anim.Update(Step(0.15), ref seconds, ref frame);
+                frames.Add(frame);
+            }
+            Assert.Equal(new Rectangle(8, 0, 8, 8), anim.SourceRect(1));
+        }
+        finally { Console.SetOut(console); }
+        Assert.Equal(new[] { 1, 0, 1, 0 }, frames);
+        Assert.Equal(ticks, cues.ToString().Split('\n').Count(l => l.StartsWith("Cue played: Tick")));
+    }
+
+    [Fact]
+    public void AnEmitterStopsAndResetsAtTheEndOfItsLife()
+    {
+        string installPath = FWSettings.Path;
+        Game game = new Game();
+        new FWSystemVariables(game);
+        new FWTextureStorage(game);
+        FWParticleSystem particles = new FWParticleSystem(game);
+        FWParticleEmitter emitter = particles.AddEmitter(Xml("<particleEmitter name=\"e\" emitterLife=\"0.5\"><script name=\"s\" texture=\"Textures/Mouse.xml\" position=\"(100,100)\" particleEmitRate=\"10\" particleLife=\"5\" maxParticles=\"5\" /></particleEmitter>"));
+        particles.EnableEmitter("e");
+        emitter.Update(Step(0.3));
+        Assert.True(emitter.Enabled);
+        emitter.Update(Step(0.3));
+        Assert.False(emitter.Enabled);
+        Assert.Equal(0f, emitter.EmitterAge);
     }
 }

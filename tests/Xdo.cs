@@ -35,7 +35,8 @@ static class Xdo
             Form form = Application.OpenForms[0];
             try { script(); }
             catch (Exception e) { error = e; }
-            form.BeginInvoke(new Action(form.Close));
+            try { form.BeginInvoke(new Action(form.Close)); }
+            catch (InvalidOperationException) { }   // the script closed it already
         });
         driver.Start();
         run();

@@ -37,7 +37,6 @@ namespace TorvaVel
                     Sound = sSound;
                 }
 
-                if (m_Audio == null)
                 {
                     m_Audio = (IFWAudioStorage)game.Services.GetService(typeof(IFWAudioStorage));
                 }

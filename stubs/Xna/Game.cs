@@ -167,7 +167,8 @@ namespace Microsoft.Xna.Framework
             m_Timer.Dispose();
         }
 
-        public void Exit() { m_Form.Close(); }
+        // As in XNA, the game ends once the current frame is done.
+        public void Exit() { m_Form.BeginInvoke(new Action(m_Form.Close)); }
 
         internal void Tick()
         {

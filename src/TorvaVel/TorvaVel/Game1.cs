@@ -225,6 +225,7 @@ namespace TorvaVel
 			{
 				m_texCircles.Dispose();
 				m_texSweep.Dispose();
+				m_CurrentGame = null;
 			}
 
 			base.Dispose( disposing );

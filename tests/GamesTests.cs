@@ -1,0 +1,329 @@
+using System;
+using System.Drawing;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Threading;
+using CYNORIA;
+using CYNORIA.FWGui;
+using CYNORIA.FWInput;
+using Microsoft.Xna.Framework.Graphics;
+using TorvaVel;
+using Xunit;
+using Color = System.Drawing.Color;
+
+/// <summary>
+/// Plays the shipped games through GameTorvaVel as the program starts them, behind the protector check.
+/// </summary>
+public class GamesTests
+{
+    const string Title = "GameTorvaVel";
+    static StringWriter s_Out;
+
+    /// <summary>Starts GameTorvaVel on the given last game (or on the game selection) and runs the script beside it.</summary>
+    static void Play(string file, Action<GameTorvaVel> script)
+    {
+        string installPath = FWSettings.Path;
+        GameConfig.LastGame = file ?? "";
+        GameConfig.IsLockMouse = false;
+        TextWriter console = Console.Out;
+        s_Out = new StringWriter();
+        Console.SetOut(TextWriter.Synchronized(s_Out));
+        try
+        {
+            using (GameTorvaVel game = new GameTorvaVel())
+                Xdo.Drive(game.Run, () =>
+                {
+                    Xdo.Until(() => Gui(game) != null && (file == null || Current() != null && Current().Enabled));
+                    Thread.Sleep(100);
+                    script(game);
+                });
+        }
+        finally { Console.SetOut(console); }
+    }
+
+    static MelroTraGc Current()
+    {
+        return (MelroTraGc)typeof(GameTorvaVel).GetField("m_CurrentGame", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+    }
+
+    static IFWGui Gui(GameTorvaVel game) { return (IFWGui)game.Services.GetService(typeof(IFWGui)); }
+
+    /// <summary>The cues played so far, in order.</summary>
+    static string[] Cues()
+    {
+        return s_Out.ToString().Split('\n').Where(l => l.StartsWith("Cue played: ")).Select(l => l.Substring(12).Trim()).ToArray();
+    }
+
+    static void Key(string keys) { Xdo.Send(Title, "key --delay 200 " + keys); }
+    static void Click(int x, int y, int button = 1) { Xdo.Send(Title, "mousemove --window %1 " + x + " " + y + " mousedown " + button + " sleep 0.15 mouseup " + button); }
+    static void ClickOn(FWGuiObject o) { Click(o.XPos + o.Width / 2, o.YPos + o.Height / 2); }
+
+    /// <summary>Closes the description window that opens with each game.</summary>
+    static void CloseDescription(GameTorvaVel game)
+    {
+        Xdo.Until(() => Gui(game).GetObject("WinDescription").Visible);
+        Key("space");
+        Xdo.Until(() => !Gui(game).IsGuiOpen);
+    }
+
+    /// <summary>The colour the window shows at a point.</summary>
+    static Color Pixel(GameTorvaVel game, int x, int y)
+    {
+        string file = Path.GetTempFileName();
+        using (ResolveTexture2D t = new ResolveTexture2D(game.GraphicsDevice, 800, 600, 1, SurfaceFormat.Color))
+        {
+            game.GraphicsDevice.ResolveBackBuffer(t);
+            t.Save(file, ImageFileFormat.Bmp);
+        }
+        using (Bitmap b = new Bitmap(file))
+            return b.GetPixel(x, y);
+    }
+
+    static void AssertColor(int r, int g, int b, Color c) { Assert.Equal(Color.FromArgb(r, g, b).ToArgb(), c.ToArgb()); }
+
+    #region What every game shares
+
+    [Fact]
+    public void ChoosingAGameLoadsItRemembersItAndDisposesTheOneBefore()
+    {
+        Play(null, game =>
+        {
+            FWGuiWindow win = (FWGuiWindow)Gui(game).GetObject("WinSelectGameType");
+            Xdo.Until(() => win.Visible);
+            ClickOn(win.GetChildren().OfType<FWGuiButton>().First(b => b.Label == "Shapes"));
+            Xdo.Until(() => Current() is GcGameType1);
+            Assert.False(win.Visible || Gui(game).GetObject("WinLegend").Visible);
+            Assert.Equal("Games/Shapes.xml", game.CurrentGameFile);
+            IFWParticleSystem particles = (IFWParticleSystem)game.Services.GetService(typeof(IFWParticleSystem));
+            Assert.NotNull(particles.GetEmitter("MouseEmitter"));
+
+            Click(60, 580);
+            Xdo.Until(() => win.Visible);
+            ClickOn(win.GetChildren().OfType<FWGuiButton>().First(b => b.Label == "ABC"));
+            Xdo.Until(() => Current() is GcGameType2);
+            Assert.Null(particles.GetEmitter("MouseEmitter"));
+        });
+        Assert.Equal("Games/ABC.xml", GameConfig.LastGame);
+
+        Play(GameConfig.LastGame, game =>
+        {
+            Assert.IsType<GcGameType2>(Current());
+            Assert.False(Gui(game).GetObject("WinSelectGameType").Visible);
+        });
+    }
+
+    [Fact]
+    public void TheGameIsScaledToTheWindowOverItsBackground()
+    {
+        Play("Games/Counting.xml", game =>
+        {
+            Assert.Equal(2f, Current().XScale);
+            Assert.Equal(2f, Current().YScale);
+            AssertColor(255, 250, 205, Pixel(game, 20, 300));
+        });
+        Play("Games/Shapes.xml", game =>
+        {
+            Assert.Equal(1f, Current().XScale);
+            AssertColor(200, 230, 255, Pixel(game, 20, 300));
+        });
+    }
+
+    [Fact]
+    public void TheDescriptionWindowTellsSetsAndCloses()
+    {
+        bool exited = false;
+        Play("Games/Shapes.xml", game =>
+        {
+            game.Exiting += delegate { exited = true; };
+            FWGuiWindow desc = (FWGuiWindow)Gui(game).GetObject("WinDescription");
+            Xdo.Until(() => desc.Visible);
+            FWGuiObject text = desc.GetObject("DescriptionText");
+            Assert.Equal("Press any key or click to see the next shape. A right click makes sparkles.<Press Any Key to Close>", text.GetType().GetProperty("Text").GetValue(text));
+            Assert.False(desc.GetObject("Options").Visible);
+
+            FWGuiSlider volume = (FWGuiSlider)desc.GetObject("Volume");
+            Click(volume.GlobalBoundary.X + volume.GlobalBoundary.Width / 4, volume.GlobalBoundary.Y + volume.GlobalBoundary.Height / 2);
+            Assert.InRange(GameConfig.Volume, 0.2f, 0.3f);
+            FWGuiSlider speed = (FWGuiSlider)desc.GetObject("MouseSpeed");
+            Click(speed.GlobalBoundary.X + speed.GlobalBoundary.Width - 2, speed.GlobalBoundary.Y + speed.GlobalBoundary.Height / 2);
+            Assert.InRange(GameConfig.MouseSpeed, 2.8f, 3f);
+            Assert.Equal(GameConfig.MouseSpeed, ((IFWInput)game.Services.GetService(typeof(IFWInput))).MouseSpeed);
+
+            Key("a");
+            Assert.False(desc.Visible);
+            Key("ctrl+F1");
+            Assert.True(desc.Visible);
+            ClickOn(desc.GetObject("Exit"));
+            Xdo.Until(() => exited);
+        });
+    }
+
+    [Fact]
+    public void WordsAreDrawnWithTheBitmapFont()
+    {
+        Play("Games/Shapes.xml", game =>
+        {
+            CloseDescription(game);
+            Key("space");
+            Thread.Sleep(1200);
+            AssertColor(255, 255, 255, Pixel(game, 340, 300));    // "Circle" in FontBasic's blocks, white
+            AssertColor(255, 0, 0, Pixel(game, 310, 210));        // the red circle behind it
+        });
+    }
+
+    [Fact]
+    public void TheMusicStartsWithTheGameAndSoundsPlayThroughTheEngine()
+    {
+        Play("Games/Shapes.xml", game =>
+        {
+            CloseDescription(game);
+            Xdo.Until(() => Cues().Contains("Music"));
+            Key("space");
+            Xdo.Until(() => Cues().Contains("Circle"));
+        });
+    }
+
+    [Fact]
+    public void ARightClickRunsTheMouseEmitterForItsLife()
+    {
+        Play("Games/Shapes.xml", game =>
+        {
+            CloseDescription(game);
+            FWParticleEmitter emitter = ((IFWParticleSystem)game.Services.GetService(typeof(IFWParticleSystem))).GetEmitter("MouseEmitter");
+            Assert.False(emitter.Enabled);
+            Click(600, 150, 3);
+            Assert.True(emitter.Enabled);
+            Xdo.Until(() => !emitter.Enabled);
+        });
+    }
+
+    [Fact]
+    public void ClicksPopFunnyObjectsTwoAtMostAndTheGroupFollowsTheShape()
+    {
+        Play("Games/Shapes.xml", game =>
+        {
+            CloseDescription(game);
+            string[] funny = { "Giggle", "Boing", "Whee" };
+            Xdo.Send(Title, "mousemove --window %1 600 150 mousedown 1 sleep 0.1 mouseup 1 sleep 0.1 mousedown 1 sleep 0.1 mouseup 1 sleep 0.1 mousedown 1 sleep 0.1 mouseup 1");
+            Thread.Sleep(800);
+            Assert.InRange(Cues().Count(c => funny.Contains(c)), 1, 2);
+            Thread.Sleep(2500);
+            Click(600, 150);
+            Xdo.Until(() => Cues().Contains("Box"));
+            Xdo.Until(() => Cues().Contains("Square"));
+        });
+    }
+
+    #endregion
+
+    #region The games
+
+    [Fact]
+    public void Type1ShowsTheNextShapeInFileOrderOnceTheLastHasMoved()
+    {
+        Play("Games/Shapes.xml", game =>
+        {
+            CloseDescription(game);
+            Key("space");
+            Key("space");
+            Assert.Equal(new[] { "Circle" }, Cues().Where(c => c != "Music").ToArray());
+            Thread.Sleep(1000);
+            Key("space");
+            Thread.Sleep(1100);
+            Key("space");
+            Assert.Equal(new[] { "Circle", "Box", "Circle" }, Cues().Where(c => c == "Circle" || c == "Box").ToArray());
+        });
+    }
+
+    [Fact]
+    public void Type2RevealsEachLetterWithItsWordThenCelebratesAndStartsAgain()
+    {
+        Play("Games/ABC.xml", game =>
+        {
+            CloseDescription(game);
+            foreach (string letter in new[] { "A", "B", "C" })
+            {
+                Click(700, 100);
+                Thread.Sleep(2000);
+            }
+            Xdo.Until(() => Cues().Contains("Hooray"));
+            Click(700, 100);
+            Click(700, 100);
+            Assert.Equal(new[] { "A", "Apple", "B", "Ball", "C", "Cat", "Hooray", "A" }, Cues());
+        });
+    }
+
+    [Fact]
+    public void Type2aFindsTheTypedLettersOnly()
+    {
+        Play("Games/FindLetter.xml", game =>
+        {
+            CloseDescription(game);
+            Key("b");
+            Thread.Sleep(2000);
+            Key("x");
+            Click(700, 100);
+            Key("b");
+            Thread.Sleep(2000);
+            Assert.Equal(new[] { "B", "Ball", "B", "Ball" }, Cues());
+            Thread.Sleep(1000);
+            Key("a");
+            Thread.Sleep(2000);
+            Key("c");
+            Xdo.Until(() => Cues().Contains("Hooray"));
+        });
+    }
+
+    [Fact]
+    public void Type3WritesEachKnownKeyInTheNextSlot()
+    {
+        Play("Games/TypingBoard.xml", game =>
+        {
+            CloseDescription(game);
+            Key("a");
+            Key("z");
+            Key("s");
+            Assert.Equal(new[] { "A", "Star" }, Cues());
+            Thread.Sleep(1200);
+            AssertColor(40, 40, 120, Pixel(game, 10, 16));      // "A" in the font's colour, first slot
+            AssertColor(255, 255, 255, Pixel(game, 40, 10));    // the star's image in the next
+        });
+    }
+
+    [Fact]
+    public void Type4ShowsTheNextCardOnceItsTimeIsOver()
+    {
+        Play("Games/flashcards_tutorial.xml", game =>
+        {
+            FWGuiWindow top = (FWGuiWindow)Gui(game).GetObject("WinTop"), tools = (FWGuiWindow)Gui(game).GetObject("DevToolsWindow");
+            Xdo.Until(() => top.Visible && tools.Visible);
+            Key("space");
+            ClickOn(top.GetObject("WinTop-Close"));
+            ClickOn(tools.GetObject("DevToolsWindow-Close"));
+            Assert.False(Gui(game).IsGuiOpen);
+            Key("space");
+            Key("space");
+            Assert.Equal(new[] { "Dog" }, Cues());
+            Thread.Sleep(2000);
+            Key("space");
+            Assert.Equal(new[] { "Dog", "Duck" }, Cues());
+        });
+    }
+
+    [Fact]
+    public void Type5CountsThePicturesAndZoomsTheGroupsText()
+    {
+        Play("Games/Counting.xml", game =>
+        {
+            CloseDescription(game);
+            Key("space");
+            Color before = Pixel(game, 400, 100);
+            Thread.Sleep(2300);
+            AssertColor(40, 40, 120, Pixel(game, 400, 100));   // "Two" at endPos, scale 1
+            Assert.NotEqual(before.ToArgb(), Pixel(game, 400, 100).ToArgb());
+        });
+    }
+
+    #endregion
+}
