@@ -4,6 +4,7 @@ using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Threading;
+using System.Xml;
 using CYNORIA;
 using CYNORIA.FWGui;
 using CYNORIA.FWInput;
@@ -56,7 +57,7 @@ public class GamesTests
     }
 
     static void Key(string keys) { Xdo.Send(Title, "key --delay 200 " + keys); }
-    static void Click(int x, int y, int button = 1) { Xdo.Send(Title, "mousemove --window %1 " + x + " " + y + " mousedown " + button + " sleep 0.15 mouseup " + button); }
+    static void Click(int x, int y, int button = 1) { Xdo.Send(Title, "mousemove --window %1 " + x + " " + y + " sleep 0.1 mousedown " + button + " sleep 0.15 mouseup " + button); }
     static void ClickOn(FWGuiObject o) { Click(o.XPos + o.Width / 2, o.YPos + o.Height / 2); }
 
     /// <summary>Closes the description window that opens with each game.</summary>
@@ -67,8 +68,8 @@ public class GamesTests
         Xdo.Until(() => !Gui(game).IsGuiOpen);
     }
 
-    /// <summary>The colour the window shows at a point.</summary>
-    static Color Pixel(GameTorvaVel game, int x, int y)
+    /// <summary>What the window shows.</summary>
+    static Bitmap Shot(GameTorvaVel game)
     {
         string file = Path.GetTempFileName();
         using (ResolveTexture2D t = new ResolveTexture2D(game.GraphicsDevice, 800, 600, 1, SurfaceFormat.Color))
@@ -77,10 +78,35 @@ public class GamesTests
             t.Save(file, ImageFileFormat.Bmp);
         }
         using (Bitmap b = new Bitmap(file))
+            return new Bitmap(b);
+    }
+
+    /// <summary>The colour the window shows at a point.</summary>
+    static Color Pixel(GameTorvaVel game, int x, int y)
+    {
+        using (Bitmap b = Shot(game))
             return b.GetPixel(x, y);
     }
 
     static void AssertColor(int r, int g, int b, Color c) { Assert.Equal(Color.FromArgb(r, g, b).ToArgb(), c.ToArgb()); }
+
+    /// <summary>A protected or private member of a game object, for the test to see where to aim and what followed.</summary>
+    static object Field(object o, string name)
+    {
+        for (Type t = o.GetType(); t != null; t = t.BaseType)
+        {
+            FieldInfo f = t.GetField(name, BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Instance);
+            if (f != null) return f.GetValue(o);
+        }
+        throw new MissingFieldException(o.GetType().Name, name);
+    }
+
+    static string State() { return Field(Current(), "m_eGameState").ToString(); }
+
+    /// <summary>Waits for what should follow, telling the game's state and cues if it does not.</summary>
+    static void Wait(Func<bool> condition) { Xdo.Until(condition, () => string.Join(",", Cues())); }
+
+    static StatsKeeper Stats() { return (StatsKeeper)Field(Current(), "m_Stats"); }
 
     #region What every game shares
 
@@ -323,6 +349,175 @@ public class GamesTests
             AssertColor(40, 40, 120, Pixel(game, 400, 100));   // "Two" at endPos, scale 1
             Assert.NotEqual(before.ToArgb(), Pixel(game, 400, 100).ToArgb());
         });
+    }
+
+    [Fact]
+    public void Type6AsksForAShapeAndScoresTheRightOneOnly()
+    {
+        Play("Games/FindTheShape.xml", game =>
+        {
+            CloseDescription(game);
+            Wait(() => State() == "STARTLEVEL");
+            Assert.Equal("Level 1", Field(Current(), "m_sText"));
+            Wait(() => State() == "PRESENTSHAPES");
+            Key("space");                                                   // skips the presentation
+            Wait(() => State() == "PLAYING");
+            object pick = Field(Current(), "m_PickObject");
+            object wrong = ((System.Collections.IEnumerable)Field(Current(), "m_lObjects")).Cast<object>().First(o => o != pick);
+            Microsoft.Xna.Framework.Vector2 at = (Microsoft.Xna.Framework.Vector2)Field(wrong, "m_v2Position");
+            Click((int)at.X, (int)at.Y);
+            Wait(() => Cues().Contains("No" + Field(wrong, "m_sType")));
+            Wait(() => State() == "PLAYING");
+            at = (Microsoft.Xna.Framework.Vector2)Field(pick, "m_v2Position");
+            Click((int)at.X, (int)at.Y);
+            Wait(() => Cues().Contains("Correct") && Stats().Score > 0);
+        });
+    }
+
+    [Fact]
+    public void Type7PlaysTheSceneTintsWhatIsUnderTheMouseAndTellsWhatIsClicked()
+    {
+        Play("Games/Scene.xml", game =>
+        {
+            CloseDescription(game);
+            Wait(() => Cues().OrderBy(c => c).SequenceEqual(new[] { "Sun", "SunSong", "Tree" }));
+            Xdo.Send(Title, "mousemove --window %1 200 350");
+            AssertColor(255, 255, 0, Pixel(game, 220, 370));               // hoverColor on the sun
+            AssertColor(0, 150, 0, Pixel(game, 620, 370));                 // the tree keeps its colour
+            Click(200, 350);
+            Wait(() => Cues().Count(c => c == "SunSong") == 2);
+            using (Bitmap shot = Shot(game))                                 // "Sun" written in the text area
+                Assert.Contains(Color.FromArgb(40, 40, 120).ToArgb(), Enumerable.Range(0, 800 * 100).Select(i => shot.GetPixel(i % 800, 40 + i / 800).ToArgb()));
+        });
+    }
+
+    [Fact]
+    public void Type8CountsThenTakesATypedAnswerAndCostsALifeWhenWrong()
+    {
+        Play("Games/HowMany.xml", game =>
+        {
+            CloseDescription(game);
+            Wait(() => State() == "PLAYING");
+            Assert.Equal(new[] { "Level1", "NewObjects", "LastTime", "Number1", "Number2", "Number3", "NowYou", "HowMany" }, Cues());
+            int count = ((System.Collections.Generic.List<int>)Field(Current(), "m_lObjectCounts"))[0];
+            Key((count % 9 + 1) + " Return");
+            Wait(() => Cues().Contains("TryAgain"));
+            Wait(() => State() == "PLAYING");
+            Key("9 BackSpace " + count);                                      // the pause sends it
+            Wait(() => Cues().Contains("Correct"));
+            Wait(() => Stats().Score == 10);
+        });
+    }
+
+    [Fact]
+    public void Type9ChecksEachTypedLetterAgainstTheWord()
+    {
+        GameConfig.SetCustomSetting("Spelling", "hints", "1");
+        Play("Games/Spelling.xml", game =>
+        {
+            CloseDescription(game);
+            Wait(() => State() == "PLAYING");
+            string word = (string)Field(Field(Current(), "m_SpellObject"), "m_sText");
+            Key(word.Substring(0, 1).ToLower() + " q");
+            Wait(() => Cues().Contains("TryAgain"));
+            Wait(() => State() == "PLAYING");
+            Key(string.Join(" ", word.ToLower().ToCharArray()));
+            Wait(() => Cues().Contains("Correct"));
+            Wait(() => Stats().Score == 10);
+            Assert.Equal(new[] { word.Substring(0, 1), "Q" }.Concat(word.Select(c => c.ToString())), Cues().Where(c => c.Length == 1));
+        });
+    }
+
+    #endregion
+
+    #region Options and stats
+
+    [Fact]
+    public void Type6DifficultySetsTheRoundTimeRestartsAndIsKept()
+    {
+        Play("Games/FindTheShape.xml", game =>
+        {
+            CloseDescription(game);
+            Key("ctrl+F2");
+            FWGuiWindow options = (FWGuiWindow)Gui(game).GetObject("Options");
+            Assert.True(options.Visible);
+            FWGuiSlider slider = (FWGuiSlider)options.GetObject("Difficulty");
+            Click(slider.GlobalBoundary.Right - 1, slider.GlobalBoundary.Y + slider.GlobalBoundary.Height / 2);
+            Assert.Equal(5f, Field(Current(), "m_fDifficulty"));
+            Assert.Equal(5f, Field(Current(), "m_fTimerTime"));           // (5 - 1 + 1) * 5 - 5 * (5 - 1)
+            Assert.Equal("5", GameConfig.GetCustomSetting("FindtheShape", "difficulty", "3"));
+            Key("ctrl");
+            Assert.True(options.Visible);
+            Key("a");
+            Assert.False(options.Visible);
+            Wait(() => State() == "STARTLEVEL");
+        });
+        Play("Games/FindTheShape.xml", game => Assert.Equal(5f, Field(Current(), "m_fDifficulty")));
+    }
+
+    [Fact]
+    public void Type9HintsSwitchTheStatsGroupAndAreKept()
+    {
+        GameConfig.SetCustomSetting("Spelling", "hints", "1");
+        Play("Games/Spelling.xml", game =>
+        {
+            CloseDescription(game);
+            Key("ctrl+F2");
+            FWGuiWindow options = (FWGuiWindow)Gui(game).GetObject("Options");
+            Assert.True(options.Visible);
+            ClickOn(options.GetObject("showHint"));
+            Key("a");
+            Assert.False(options.Visible);
+            Assert.Equal(false, Field(Current(), "m_bShowCheat"));
+            Assert.Equal("HintsOff", ((StatsKeeper.GroupRecord)Field(Stats(), "m_GroupRecord")).Name);
+        });
+        Play("Games/Spelling.xml", game => Assert.Equal(false, Field(Current(), "m_bShowCheat")));
+    }
+
+    [Fact]
+    public void CtrlF10CyclesTheStatsOverlayAndLeavingWritesTheStatsFiles()
+    {
+        string file = GameConfig.MyGamesDir + "/How Many StatsFile.";
+        File.Delete(file + "xml");
+        Play("Games/HowMany.xml", game =>
+        {
+            CloseDescription(game);
+            int level = Stats().DisplayLevel;
+            foreach (int next in new[] { 1, 2, 3, 0 }.Select(i => (level + i) % 4))
+            {
+                Key("ctrl+F10");
+                Assert.Equal(next, Stats().DisplayLevel);
+            }
+        });
+        Assert.Contains("Group-01", File.ReadAllText(file + "txt"));
+        XmlDocument doc = new XmlDocument();
+        doc.Load(file + "xml");
+        Assert.Equal("How Many", doc.DocumentElement.GetAttribute("name"));
+        Assert.Equal("1", ((XmlElement)doc.SelectSingleNode("/game/group[@name='Group-01']")).GetAttribute("numberOfPlays"));
+    }
+
+    [Fact]
+    public void StatsKeepScoredPlaysAndReadThemBack()
+    {
+        string name = "Rules" + Guid.NewGuid().ToString("N");
+        StatsKeeper stats = new StatsKeeper(new Microsoft.Xna.Framework.Game(), name);
+        stats.Initialize();
+        stats.AddGroup("G");
+        stats.SetCurrentGroupRecord("G");
+        stats.CreateNewPlayRecord();
+        stats.Level = 2;
+        stats.SetTest("CAT");
+        stats.AddToTest(1, 0);
+        stats.Score = 30;
+        stats.CreateNewPlayRecord();                                         // a play without points is not kept
+        stats.Dispose();
+
+        StatsKeeper again = new StatsKeeper(new Microsoft.Xna.Framework.Game(), name);
+        again.Initialize();
+        StatsKeeper.GroupRecord group = ((StatsKeeper.GameRecord)Field(again, "m_GameRecord")).m_slGroupRecords["G"];
+        Assert.Equal(1, group.NumberOfPlays);
+        Assert.Equal(30, group.HighestScore);
+        Assert.Equal(1, group.Right);
     }
 
     #endregion

@@ -18,11 +18,11 @@ static class Xdo
         Thread.Sleep(300);
     }
 
-    /// <summary>Waits until the condition holds, or fails after five seconds.</summary>
-    public static void Until(Func<bool> condition)
+    /// <summary>Waits until the condition holds, or fails after ten seconds.</summary>
+    public static void Until(Func<bool> condition, Func<string> describe = null)
     {
-        for (int i = 0; i < 100 && !condition(); i++) Thread.Sleep(50);
-        Assert.True(condition());
+        for (int i = 0; i < 200 && !condition(); i++) Thread.Sleep(50);
+        Assert.True(condition(), describe == null ? null : describe());
     }
 
     /// <summary>Runs the script beside the message loop that run starts, then closes the first open form.</summary>

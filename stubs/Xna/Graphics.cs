@@ -169,8 +169,8 @@ namespace Microsoft.Xna.Framework.Graphics
         public void Draw(Texture2D texture, Rectangle dest, Rectangle? source, Color color, float rotation, Vector2 origin, SpriteEffects effects, float depth)
         {
             Rectangle src = source ?? new Rectangle(0, 0, texture.Width, texture.Height);
-            Place(new Vector2(dest.X, dest.Y), rotation, origin, new Vector2(dest.Width / (float)src.Width, dest.Height / (float)src.Height));
-            Blit(texture, src, color);
+            if (Place(new Vector2(dest.X, dest.Y), rotation, origin, new Vector2(dest.Width / (float)src.Width, dest.Height / (float)src.Height)))
+                Blit(texture, src, color);
         }
 
         public void Draw(Texture2D texture, Vector2 position, Rectangle? source, Color color)
@@ -185,8 +185,8 @@ namespace Microsoft.Xna.Framework.Graphics
 
         public void Draw(Texture2D texture, Vector2 position, Rectangle? source, Color color, float rotation, Vector2 origin, Vector2 scale, SpriteEffects effects, float depth)
         {
-            Place(position, rotation, origin, scale);
-            Blit(texture, source ?? new Rectangle(0, 0, texture.Width, texture.Height), color);
+            if (Place(position, rotation, origin, scale))
+                Blit(texture, source ?? new Rectangle(0, 0, texture.Width, texture.Height), color);
         }
 
         public void DrawString(SpriteFont font, string text, Vector2 position, Color color)
@@ -196,19 +196,22 @@ namespace Microsoft.Xna.Framework.Graphics
 
         public void DrawString(SpriteFont font, string text, Vector2 position, Color color, float rotation, Vector2 origin, float scale, SpriteEffects effects, float depth)
         {
-            Place(position, rotation, origin, new Vector2(scale, scale));
+            if (!Place(position, rotation, origin, new Vector2(scale, scale))) return;
             using (SolidBrush brush = new SolidBrush(color.ToDrawing()))
                 m_Graphics.DrawString(text, font.m_Font, brush, 0, 0, StringFormat.GenericTypographic);
         }
 
         // The batch's matrix, then position, rotation about the origin and scale, as XNA orders them.
-        void Place(Vector2 position, float rotation, Vector2 origin, Vector2 scale)
+        // False when the sprite is scaled to nothing, and so not drawn.
+        bool Place(Vector2 position, float rotation, Vector2 origin, Vector2 scale)
         {
+            if (scale.X == 0 || scale.Y == 0) return false;
             m_Graphics.Transform = new System.Drawing.Drawing2D.Matrix(m_Matrix.M11, m_Matrix.M12, m_Matrix.M21, m_Matrix.M22, m_Matrix.M41, m_Matrix.M42);
             m_Graphics.TranslateTransform(position.X, position.Y);
             m_Graphics.RotateTransform(rotation * 180f / (float)Math.PI);
             m_Graphics.ScaleTransform(scale.X, scale.Y);
             m_Graphics.TranslateTransform(-origin.X, -origin.Y);
+            return true;
         }
 
         void Blit(Texture2D texture, Rectangle src, Color color)

@@ -209,7 +209,7 @@ namespace TorvaVel
 
                 CreateStats();
 
-                m_bShowCheat = ( GameConfig.GetCustomSetting(m_sXmlGameName, "difficulty", "1") == "0" ? false : true );
+                m_bShowCheat = ( GameConfig.GetCustomSetting(m_sXmlGameName, "hints", "1") == "0" ? false : true );
 
                 m_Stats.AddGroup("HintsOn");
                 m_Stats.AddGroup("HintsOff");
