@@ -138,13 +138,21 @@ public class GameTests
     {
         GameConfig.Volume = 0.3f;
         GameConfig.MouseSpeed = 1.5f;
-        Play(game => { });
+        Exception error = null;
+        System.Threading.Thread run = new System.Threading.Thread(() =>   // a new thread starts its own log
+        {
+            try { Play(game => { }); }
+            catch (Exception e) { error = e; }
+        });
+        run.Start();
+        run.Join();
+        Assert.Null(error);
 
         XmlDocument doc = new XmlDocument();
         doc.Load(GameConfig.MyGamesDir + "/Configuration.xml");
         Assert.Equal("0.30", doc.DocumentElement.GetAttribute("volume"));
         Assert.Equal("1.50", doc.DocumentElement.GetAttribute("mouseSpeed"));
-        string log = Directory.GetFiles(GameConfig.MyGamesDir + "/Logs", "Log_*.rtf").OrderBy(File.GetLastWriteTime).Last();
+        string log = Directory.GetFiles(GameConfig.MyGamesDir + "/Logs", "Log_*_" + run.ManagedThreadId + ".rtf").Single();
         using (StreamReader r = new StreamReader(new FileStream(log, FileMode.Open, FileAccess.Read, FileShare.ReadWrite)))
             Assert.Contains("OnExiting game.", r.ReadToEnd());
     }
