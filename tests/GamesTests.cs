@@ -192,7 +192,8 @@ public class GamesTests
         {
             CloseDescription(game);
             Key("space");
-            Thread.Sleep(1200);
+            Wait(() => Cues().Contains("Circle"));
+            Thread.Sleep(1200);                                     // the circle has moved to its target
             AssertColor(255, 255, 255, Pixel(game, 340, 300));    // "Circle" in FontBasic's blocks, white
             AssertColor(255, 0, 0, Pixel(game, 310, 210));        // the red circle behind it
         });
