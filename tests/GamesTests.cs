@@ -68,15 +68,18 @@ public class GamesTests
         Xdo.Until(() => !Gui(game).IsGuiOpen);
     }
 
-    /// <summary>What the window shows.</summary>
+    /// <summary>What the window shows: the back buffer between two frames, read on the game's thread.</summary>
     static Bitmap Shot(GameTorvaVel game)
     {
         string file = Path.GetTempFileName();
-        using (ResolveTexture2D t = new ResolveTexture2D(game.GraphicsDevice, 800, 600, 1, SurfaceFormat.Color))
+        System.Windows.Forms.Application.OpenForms[0].Invoke(new Action(() =>
         {
-            game.GraphicsDevice.ResolveBackBuffer(t);
-            t.Save(file, ImageFileFormat.Bmp);
-        }
+            using (ResolveTexture2D t = new ResolveTexture2D(game.GraphicsDevice, 800, 600, 1, SurfaceFormat.Color))
+            {
+                game.GraphicsDevice.ResolveBackBuffer(t);
+                t.Save(file, ImageFileFormat.Bmp);
+            }
+        }));
         using (Bitmap b = new Bitmap(file))
             return new Bitmap(b);
     }
@@ -443,7 +446,7 @@ public class GamesTests
             FWGuiWindow options = (FWGuiWindow)Gui(game).GetObject("Options");
             Assert.True(options.Visible);
             FWGuiSlider slider = (FWGuiSlider)options.GetObject("Difficulty");
-            Click(slider.GlobalBoundary.Right - 1, slider.GlobalBoundary.Y + slider.GlobalBoundary.Height / 2);
+            Click(slider.GlobalBoundary.X + slider.GlobalBoundary.Width - 1, slider.GlobalBoundary.Y + slider.GlobalBoundary.Height / 2);
             Assert.Equal(5f, Field(Current(), "m_fDifficulty"));
             Assert.Equal(5f, Field(Current(), "m_fTimerTime"));           // (5 - 1 + 1) * 5 - 5 * (5 - 1)
             Assert.Equal("5", GameConfig.GetCustomSetting("FindtheShape", "difficulty", "3"));

@@ -42,14 +42,13 @@ namespace Microsoft.Xna.Framework.Audio
         public void Dispose() { }
     }
 
-    public class Cue : IDisposable
+    public class Cue
     {
         public string Name { get; private set; }
         public bool IsPlaying { get; private set; }
         internal Cue(string name) { Name = name; }
         public void Play() { IsPlaying = true; Console.WriteLine("Cue played: " + Name); }
         public void Stop(AudioStopOptions options) { IsPlaying = false; Console.WriteLine("Cue stopped: " + Name); }
-        public void Dispose() { }
     }
 
     static class Bank

@@ -12,7 +12,7 @@ namespace Microsoft.Xna.Framework
 {
     public class GameTime
     {
-        public TimeSpan ElapsedGameTime, ElapsedRealTime, TotalGameTime, TotalRealTime;
+        public TimeSpan ElapsedGameTime, ElapsedRealTime, TotalGameTime;
     }
 
     public class NoSuitableGraphicsDeviceException : Exception { }
@@ -136,7 +136,7 @@ namespace Microsoft.Xna.Framework
         public GameServiceContainer Services { get; private set; }
         public ContentManager Content { get; private set; }
         public bool IsFixedTimeStep { get; set; }
-        public TimeSpan TargetElapsedTime { get; set; }
+        readonly TimeSpan m_TargetElapsedTime = TimeSpan.FromTicks(166667);   // XNA's 60 frames a second
         public bool IsMouseVisible { get; set; }
         public GraphicsDevice GraphicsDevice { get { return m_Manager == null ? null : m_Manager.GraphicsDevice; } }
 
@@ -148,7 +148,6 @@ namespace Microsoft.Xna.Framework
             Services = new GameServiceContainer();
             Content = new ContentManager(Services);
             IsFixedTimeStep = true;
-            TargetElapsedTime = TimeSpan.FromTicks(166667);
             m_Form = new GameForm(this);
         }
 
@@ -175,11 +174,10 @@ namespace Microsoft.Xna.Framework
             TimeSpan now = m_Clock.Elapsed, elapsed = now - m_LastTick;
             m_LastTick = now;
             m_Time.ElapsedRealTime = elapsed;
-            m_Time.TotalRealTime = now;
             if (IsFixedTimeStep)
             {
-                for (m_Accumulated += elapsed; m_Accumulated >= TargetElapsedTime && !m_Form.IsDisposed; m_Accumulated -= TargetElapsedTime)
-                    Step(TargetElapsedTime);
+                for (m_Accumulated += elapsed; m_Accumulated >= m_TargetElapsedTime && !m_Form.IsDisposed; m_Accumulated -= m_TargetElapsedTime)
+                    Step(m_TargetElapsedTime);
             }
             else
                 Step(elapsed);

@@ -36,10 +36,6 @@ namespace Microsoft.Xna.Framework.Graphics
         public static Color Yellow { get { return new Color(255, 255, 0, 255); } }
         public static Color GreenYellow { get { return new Color(173, 255, 47, 255); } }
         public static Color DeepSkyBlue { get { return new Color(0, 191, 255, 255); } }
-        public static bool operator ==(Color a, Color b) { return a.R == b.R && a.G == b.G && a.B == b.B && a.A == b.A; }
-        public static bool operator !=(Color a, Color b) { return !(a == b); }
-        public override bool Equals(object o) { return o is Color && (Color)o == this; }
-        public override int GetHashCode() { return (A << 24) | (R << 16) | (G << 8) | B; }
         internal System.Drawing.Color ToDrawing() { return System.Drawing.Color.FromArgb(A, R, G, B); }
     }
 

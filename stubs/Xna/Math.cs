@@ -11,16 +11,13 @@ namespace Microsoft.Xna.Framework
         public Vector2(float x, float y) { X = x; Y = y; }
         public float Length() { return (float)Math.Sqrt(X * X + Y * Y); }
         public void Normalize() { float l = Length(); X /= l; Y /= l; }
+        public static Vector2 operator +(Vector2 a, Vector2 b) { return new Vector2(a.X + b.X, a.Y + b.Y); }
+        public static Vector2 operator *(Vector2 a, float s) { return new Vector2(a.X * s, a.Y * s); }
+        public static Vector2 operator /(Vector2 a, float s) { return new Vector2(a.X / s, a.Y / s); }
         public static Vector2 Transform(Vector2 v, Matrix m)
         {
             return new Vector2(v.X * m.M11 + v.Y * m.M21 + m.M41, v.X * m.M12 + v.Y * m.M22 + m.M42);
         }
-        public static Vector2 operator +(Vector2 a, Vector2 b) { return new Vector2(a.X + b.X, a.Y + b.Y); }
-        public static Vector2 operator -(Vector2 a, Vector2 b) { return new Vector2(a.X - b.X, a.Y - b.Y); }
-        public static Vector2 operator -(Vector2 a) { return new Vector2(-a.X, -a.Y); }
-        public static Vector2 operator *(Vector2 a, float s) { return new Vector2(a.X * s, a.Y * s); }
-        public static Vector2 operator *(float s, Vector2 a) { return new Vector2(a.X * s, a.Y * s); }
-        public static Vector2 operator /(Vector2 a, float s) { return new Vector2(a.X / s, a.Y / s); }
         public static bool operator ==(Vector2 a, Vector2 b) { return a.X == b.X && a.Y == b.Y; }
         public static bool operator !=(Vector2 a, Vector2 b) { return !(a == b); }
         public override bool Equals(object o) { return o is Vector2 && (Vector2)o == this; }
@@ -34,9 +31,7 @@ namespace Microsoft.Xna.Framework
         public static readonly Vector4 Zero = new Vector4(0, 0, 0, 0);
         public Vector4(float x, float y, float z, float w) { X = x; Y = y; Z = z; W = w; }
         public static Vector4 operator +(Vector4 a, Vector4 b) { return new Vector4(a.X + b.X, a.Y + b.Y, a.Z + b.Z, a.W + b.W); }
-        public static Vector4 operator -(Vector4 a, Vector4 b) { return new Vector4(a.X - b.X, a.Y - b.Y, a.Z - b.Z, a.W - b.W); }
         public static Vector4 operator *(Vector4 a, float s) { return new Vector4(a.X * s, a.Y * s, a.Z * s, a.W * s); }
-        public static Vector4 operator /(Vector4 a, float s) { return new Vector4(a.X / s, a.Y / s, a.Z / s, a.W / s); }
     }
 
     public struct Point
@@ -51,16 +46,6 @@ namespace Microsoft.Xna.Framework
         public int X, Y, Width, Height;
         public static readonly Rectangle Empty = new Rectangle();
         public Rectangle(int x, int y, int width, int height) { X = x; Y = y; Width = width; Height = height; }
-        public int Left { get { return X; } }
-        public int Right { get { return X + Width; } }
-        public int Top { get { return Y; } }
-        public int Bottom { get { return Y + Height; } }
-        public bool Contains(int x, int y) { return x >= X && x < X + Width && y >= Y && y < Y + Height; }
-        public bool Intersects(Rectangle r) { return r.X < Right && X < r.Right && r.Y < Bottom && Y < r.Bottom; }
-        public static bool operator ==(Rectangle a, Rectangle b) { return a.X == b.X && a.Y == b.Y && a.Width == b.Width && a.Height == b.Height; }
-        public static bool operator !=(Rectangle a, Rectangle b) { return !(a == b); }
-        public override bool Equals(object o) { return o is Rectangle && (Rectangle)o == this; }
-        public override int GetHashCode() { return X ^ (Y << 8) ^ (Width << 16) ^ (Height << 24); }
     }
 
     public struct Matrix
