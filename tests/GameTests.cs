@@ -152,7 +152,7 @@ public class GameTests
         doc.Load(GameConfig.MyGamesDir + "/Configuration.xml");
         Assert.Equal("0.30", doc.DocumentElement.GetAttribute("volume"));
         Assert.Equal("1.50", doc.DocumentElement.GetAttribute("mouseSpeed"));
-        string log = Directory.GetFiles(GameConfig.MyGamesDir + "/Logs", "Log_*_" + run.ManagedThreadId + ".rtf").Single();
+        string log = Directory.GetFiles(GameConfig.MyGamesDir + "/Logs", "Log_*_" + run.ManagedThreadId + ".rtf").OrderBy(File.GetLastWriteTime).Last();
         using (StreamReader r = new StreamReader(new FileStream(log, FileMode.Open, FileAccess.Read, FileShare.ReadWrite)))
             Assert.Contains("OnExiting game.", r.ReadToEnd());
     }

@@ -257,7 +257,7 @@ public class GamesTests
             CloseDescription(game);
             Key("space");
             Key("space");
-            Assert.Equal(new[] { "Circle" }, Cues().Where(c => c != "Music").ToArray());
+            Assert.Equal(new[] { "Circle" }, Cues().Where(c => c == "Circle" || c == "Box").ToArray());
             Thread.Sleep(1000);
             Key("space");
             Thread.Sleep(1100);

@@ -126,6 +126,8 @@ namespace TorvaVel
 		{
 			if(disposing)
 			{
+				// an object still on screen leaves the scene.
+				if(Enabled) { Enabled = false; m_iCount--; }
 				Game.Components.Remove(this);
 				if(m_fwTexture != null) m_fwTexture.Dispose();
 				m_fwTexture = null;

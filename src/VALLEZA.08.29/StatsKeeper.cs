@@ -42,7 +42,7 @@ namespace TorvaVel
                 {
                     Name = xmlGame.GetAttribute("name");
                 }
-                if (xmlGame.HasAttribute("lastPlayed"))
+                if (xmlGame.GetAttribute("lastPlayed") != String.Empty)
                 {
                     LastPlayed = DateTime.Parse(xmlGame.GetAttribute("lastPlayed"));
                 }

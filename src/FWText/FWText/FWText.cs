@@ -110,7 +110,7 @@ namespace CYNORIA.FWText
 				}
 
 				SpriteFont f1 = m_ContentManger.Load<SpriteFont>( font );
-				m_slFonts.Add( font, f1 );
+				m_slFonts = new SortedList<string, SpriteFont>( m_slFonts ) { { font, f1 } };	// a new list, as the loader threads add fonts while a frame draws
 			}
 			catch ( Exception ex )
 			{
