@@ -5,7 +5,6 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.Linq;
 using System.Windows.Forms;
-using Microsoft.Xna.Framework.Content;
 using Microsoft.Xna.Framework.Graphics;
 
 namespace Microsoft.Xna.Framework
@@ -134,7 +133,6 @@ namespace Microsoft.Xna.Framework
 
         public GameComponentCollection Components { get; private set; }
         public GameServiceContainer Services { get; private set; }
-        public ContentManager Content { get; private set; }
         public bool IsFixedTimeStep { get; set; }
         readonly TimeSpan m_TargetElapsedTime = TimeSpan.FromTicks(166667);   // XNA's 60 frames a second
         public bool IsMouseVisible { get; set; }
@@ -146,7 +144,6 @@ namespace Microsoft.Xna.Framework
         {
             Components = new GameComponentCollection { m_Game = this };
             Services = new GameServiceContainer();
-            Content = new ContentManager(Services);
             IsFixedTimeStep = true;
             m_Form = new GameForm(this);
         }
@@ -204,13 +201,13 @@ namespace Microsoft.Xna.Framework
 
         protected virtual void Update(GameTime gameTime)
         {
-            foreach (GameComponent c in Components.ToArray().OfType<GameComponent>().Where(c => c.Enabled).OrderBy(c => c.UpdateOrder).ToArray())
+            foreach (GameComponent c in Components.ToArray().OfType<GameComponent>().Where(c => c.Enabled).OrderBy(c => c.UpdateOrder))
                 c.Update(gameTime);
         }
 
         protected virtual void Draw(GameTime gameTime)
         {
-            foreach (DrawableGameComponent c in Components.ToArray().OfType<DrawableGameComponent>().Where(c => c.Visible).OrderBy(c => c.DrawOrder).ToArray())
+            foreach (DrawableGameComponent c in Components.ToArray().OfType<DrawableGameComponent>().Where(c => c.Visible).OrderBy(c => c.DrawOrder))
                 c.Draw(gameTime);
         }
 
