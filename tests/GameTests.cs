@@ -15,37 +15,27 @@ public class GameTests
 {
     const string Title = "GameTorvaVel";
 
-    /// <summary>Runs GameTorvaVel as Program.RunGame does (behind the protector check) with the script beside it.</summary>
+    /// <summary>Runs GameTorvaVel from its game selection, with the script beside it.</summary>
     static void Play(Action<GameTorvaVel> script)
     {
-        string installPath = FWSettings.Path;
-        Directory.CreateDirectory("Games");
-        GameConfig.LastGame = "";
-        using (GameTorvaVel game = new GameTorvaVel())
-            Xdo.Drive(game.Run, () =>
-            {
-                Xdo.Until(() => Gui(game) != null && Gui(game).GetObject("WinSelectGameType").Visible);
-                script(game);
-            });
+        GamesTests.Play(null, game =>
+        {
+            Xdo.Until(() => GamesTests.Gui(game).GetObject("WinSelectGameType").Visible);
+            script(game);
+        });
     }
 
-    static IFWGui Gui(GameTorvaVel game) { return (IFWGui)game.Services.GetService(typeof(IFWGui)); }
+    static IFWGui Gui(GameTorvaVel game) { return GamesTests.Gui(game); }
     static IFWInput Input(GameTorvaVel game) { return (IFWInput)game.Services.GetService(typeof(IFWInput)); }
-
-    static void Click(int x, int y)
-    {
-        Xdo.Send(Title, "mousemove --window %1 " + x + " " + y + " mousedown 1 sleep 0.2 mouseup 1");
-    }
+    static void Click(int x, int y) { GamesTests.Click(x, y); }
 
     [Fact]
     public void GameTypeButtonTogglesOneButtonPerValidGameSortedByStageAndText()
     {
         string installPath = FWSettings.Path;
-        Directory.CreateDirectory("Games");
         File.WriteAllText("Games/zzB.xml", "<game type=\"1\" text=\"zz Beta\" stage=\"2\" />");
         File.WriteAllText("Games/zzA.xml", "<game type=\"1\" text=\"zz Alpha\" stage=\"2\" />");
         File.WriteAllText("Games/zzBad.xml", "<game type=\"1\" stage=\"2\" />");
-        GameConfig.IsLockMouse = false;
         try
         {
             Play(game =>
@@ -73,7 +63,6 @@ public class GameTests
     [Fact]
     public void CursorFollowsTheMouseLockedOrNotAndCtrlF11TogglesTheLock()
     {
-        GameConfig.IsLockMouse = false;
         GameConfig.MouseSpeed = 2f;
         Play(game =>
         {

@@ -21,8 +21,9 @@ public class GamesTests
     const string Title = "GameTorvaVel";
     static StringWriter s_Out;
 
-    /// <summary>Starts GameTorvaVel on the given last game (or on the game selection) and runs the script beside it.</summary>
-    static void Play(string file, Action<GameTorvaVel> script)
+    /// <summary>Runs GameTorvaVel as Program.RunGame does (behind the protector check) on the given last game,
+    /// or on the game selection, with the mouse unlocked, and runs the script beside it.</summary>
+    internal static void Play(string file, Action<GameTorvaVel> script)
     {
         string installPath = FWSettings.Path;
         GameConfig.LastGame = file ?? "";
@@ -48,7 +49,7 @@ public class GamesTests
         return (MelroTraGc)typeof(GameTorvaVel).GetField("m_CurrentGame", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
     }
 
-    static IFWGui Gui(GameTorvaVel game) { return (IFWGui)game.Services.GetService(typeof(IFWGui)); }
+    internal static IFWGui Gui(GameTorvaVel game) { return (IFWGui)game.Services.GetService(typeof(IFWGui)); }
 
     /// <summary>The cues played so far, in order.</summary>
     static string[] Cues()
@@ -57,7 +58,7 @@ public class GamesTests
     }
 
     static void Key(string keys) { Xdo.Send(Title, "key --delay 200 " + keys); }
-    static void Click(int x, int y, int button = 1) { Xdo.Send(Title, "mousemove --window %1 " + x + " " + y + " sleep 0.1 mousedown " + button + " sleep 0.15 mouseup " + button); }
+    internal static void Click(int x, int y, int button = 1) { Xdo.Send(Title, "mousemove --window %1 " + x + " " + y + " sleep 0.1 mousedown " + button + " sleep 0.15 mouseup " + button); }
     static void ClickOn(FWGuiObject o) { Click(o.XPos + o.Width / 2, o.YPos + o.Height / 2); }
 
     /// <summary>Closes the description window that opens with each game.</summary>
