@@ -30,7 +30,7 @@ namespace Microsoft.Xna.Framework.Content
                     try
                     {
                         if (typeof(T) == typeof(SpriteFont)) asset = LoadFont(assetName + ".spritefont");
-                        else using (Bitmap b = new Bitmap(assetName + ".png")) asset = new Texture2D(new Bitmap(b));
+                        else asset = Texture2D.FromFile(null, assetName + ".png");
                     }
                     catch (Exception e)
                     {

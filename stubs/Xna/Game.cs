@@ -180,7 +180,7 @@ namespace Microsoft.Xna.Framework
                 Step(elapsed);
             if (m_Form.IsDisposed) return;
             Draw(m_Time);
-            m_Form.Present(GraphicsDevice.m_BackBuffer);
+            m_Form.Present(GraphicsDevice);
         }
 
         void Step(TimeSpan elapsed)

@@ -3,6 +3,7 @@
 using System;
 using System.Drawing;
 using System.Windows.Forms;
+using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
 
 namespace Microsoft.Xna.Framework
@@ -24,14 +25,12 @@ namespace Microsoft.Xna.Framework
             SetStyle(ControlStyles.AllPaintingInWmPaint | ControlStyles.UserPaint | ControlStyles.Opaque, true);
         }
 
-        internal void Present(Bitmap backBuffer)
+        internal void Present(GraphicsDevice device)
         {
-            lock (backBuffer)
-            {
-                if (m_Shown == null || m_Shown.Size != backBuffer.Size)
-                    m_Shown = new Bitmap(backBuffer.Width, backBuffer.Height);
-                using (System.Drawing.Graphics g = System.Drawing.Graphics.FromImage(m_Shown)) g.DrawImageUnscaled(backBuffer, 0, 0);
-            }
+            Viewport size = device.Viewport;
+            if (m_Shown == null || m_Shown.Width != size.Width || m_Shown.Height != size.Height)
+                m_Shown = new Bitmap(size.Width, size.Height);
+            device.CopyBackBuffer(m_Shown);
             Invalidate();
         }
 

@@ -73,10 +73,13 @@ namespace Microsoft.Xna.Framework.Graphics
                 using (Graphics g = Graphics.FromImage(m_BackBuffer)) g.Clear(color.ToDrawing());
         }
 
-        public void ResolveBackBuffer(ResolveTexture2D target)
+        public void ResolveBackBuffer(ResolveTexture2D target) { CopyBackBuffer(target.m_Bitmap); }
+
+        // Copies the back buffer, between the frame's drawing calls, into a bitmap of its size.
+        internal void CopyBackBuffer(Bitmap target)
         {
             lock (m_BackBuffer)
-                using (Graphics g = Graphics.FromImage(target.m_Bitmap)) g.DrawImageUnscaled(m_BackBuffer, 0, 0);
+                using (Graphics g = Graphics.FromImage(target)) g.DrawImageUnscaled(m_BackBuffer, 0, 0);
         }
     }
 
