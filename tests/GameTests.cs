@@ -48,9 +48,9 @@ public class GameTests
                 Assert.Equal(Directory.GetFiles("Games", "*.xml").Length - 1, labels.Length);
                 Assert.True(Gui(game).GetObject("WinLegend").Visible);
 
-                Click(60, 580);
+                Click(740, 580);
                 Assert.False(win.Visible || Gui(game).GetObject("WinLegend").Visible);
-                Click(60, 580);
+                Click(740, 580);
                 Assert.True(win.Visible && Gui(game).GetObject("WinLegend").Visible);
             });
         }
@@ -95,7 +95,7 @@ public class GameTests
             {
                 Assert.Equal(new Size(GameConfig.Windowed.Width, GameConfig.Windowed.Height), shot.Size);
                 Assert.Equal(Color.DeepSkyBlue.ToArgb(), shot.GetPixel(400, 200).ToArgb());
-                Assert.NotEqual(Color.DeepSkyBlue.ToArgb(), shot.GetPixel(60, 580).ToArgb());
+                Assert.NotEqual(Color.DeepSkyBlue.ToArgb(), shot.GetPixel(740, 580).ToArgb());
             }
         });
     }

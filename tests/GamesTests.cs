@@ -8,6 +8,7 @@ using System.Xml;
 using CYNORIA;
 using CYNORIA.FWGui;
 using CYNORIA.FWInput;
+using CYNORIA.FWText;
 using Microsoft.Xna.Framework.Graphics;
 using TorvaVel;
 using Xunit;
@@ -128,7 +129,11 @@ public class GamesTests
             IFWParticleSystem particles = (IFWParticleSystem)game.Services.GetService(typeof(IFWParticleSystem));
             Assert.NotNull(particles.GetEmitter("MouseEmitter"));
 
-            Click(60, 580);
+            FWGuiObject games = Gui(game).GetObject("GameType");
+            IFWText text = (IFWText)game.Services.GetService(typeof(IFWText));
+            Rectangle help = new Rectangle(0, 600 - text.LineSpacing("Fonts/ComicSansMS14"), (int)text.MeasureString("Fonts/ComicSansMS14", "<CTRL>+<F1> To EXIT game and show game options.").X, 600);
+            Assert.False(help.IntersectsWith(new Rectangle(games.XPos, games.YPos, games.Width, games.Height)));     // the help line can be read
+            ClickOn(games);
             Xdo.Until(() => win.Visible);
             ClickOn(win.GetChildren().OfType<FWGuiButton>().First(b => b.Label == "ABC"));
             Xdo.Until(() => Current() is GcGameType2);
@@ -163,11 +168,13 @@ public class GamesTests
     public void TheDescriptionWindowTellsSetsAndCloses()
     {
         bool exited = false;
+        GameConfig.MouseSpeed = 0.82f;
         Play("Games/Shapes.xml", game =>
         {
             game.Exiting += delegate { exited = true; };
             FWGuiWindow desc = (FWGuiWindow)Gui(game).GetObject("WinDescription");
             Xdo.Until(() => desc.Visible);
+            Assert.Equal(0.8f, GameConfig.MouseSpeed);                 // the slider lands on its step
             FWGuiObject text = desc.GetObject("DescriptionText");
             Assert.Equal("Press any key or click to see the next shape. A right click makes sparkles.<Press Any Key to Close>", text.GetType().GetProperty("Text").GetValue(text));
             Assert.False(desc.GetObject("Options").Visible);
@@ -177,7 +184,7 @@ public class GamesTests
             Assert.InRange(GameConfig.Volume, 0.2f, 0.3f);
             FWGuiSlider speed = (FWGuiSlider)desc.GetObject("MouseSpeed");
             Click(speed.GlobalBoundary.X + speed.GlobalBoundary.Width - 2, speed.GlobalBoundary.Y + speed.GlobalBoundary.Height / 2);
-            Assert.InRange(GameConfig.MouseSpeed, 2.8f, 3f);
+            Assert.Equal(3f, GameConfig.MouseSpeed);
             Assert.Equal(GameConfig.MouseSpeed, ((IFWInput)game.Services.GetService(typeof(IFWInput))).MouseSpeed);
 
             Key("a");
@@ -223,8 +230,13 @@ public class GamesTests
             CloseDescription(game);
             FWParticleEmitter emitter = ((IFWParticleSystem)game.Services.GetService(typeof(IFWParticleSystem))).GetEmitter("MouseEmitter");
             Assert.False(emitter.Enabled);
-            Click(600, 150, 3);
-            Assert.True(emitter.Enabled);
+            object script = ((System.Collections.IList)Field(emitter, "m_lScripts"))[0];
+            foreach (Point at in new[] { new Point(600, 150), new Point(200, 400) })
+            {
+                Click(at.X, at.Y, 3);
+                Assert.True(emitter.Enabled);
+                Assert.Equal(at, new Point((int)((FWVarType)Field(script, "m_xPosition")).GetFloat, (int)((FWVarType)Field(script, "m_yPosition")).GetFloat));
+            }
             Xdo.Until(() => !emitter.Enabled);
         });
     }
@@ -334,9 +346,8 @@ public class GamesTests
             ClickOn(tools.GetObject("DevToolsWindow-Close"));
             Assert.False(Gui(game).IsGuiOpen);
             Key("space");
-            Key("space");
+            Xdo.Send(Title, "keydown space sleep 2.5 keyup space");   // pressed within the card's time and held past it
             Assert.Equal(new[] { "Dog" }, Cues());
-            Thread.Sleep(2000);
             Key("space");
             Assert.Equal(new[] { "Dog", "Duck" }, Cues());
         });
@@ -509,9 +520,10 @@ public class GamesTests
         stats.Initialize();
         stats.AddGroup("G");
         stats.SetCurrentGroupRecord("G");
-        stats.CreateNewPlayRecord();
+        StatsKeeper.PlayRecord play = stats.CreateNewPlayRecord();
         stats.Level = 2;
         stats.SetTest("CAT");
+        play.UpdateGameTime(new Microsoft.Xna.Framework.GameTime { ElapsedGameTime = TimeSpan.FromSeconds(50) });
         stats.AddToTest(1, 0);
         stats.Score = 30;
         stats.CreateNewPlayRecord();                                         // a play without points is not kept
@@ -523,6 +535,8 @@ public class GamesTests
         Assert.Equal(1, group.NumberOfPlays);
         Assert.Equal(30, group.HighestScore);
         Assert.Equal(1, group.Right);
+        Assert.Equal(2, group.HighestLevel);
+        Assert.Equal("50.00", group.AvgAnswerTime);
     }
 
     #endregion

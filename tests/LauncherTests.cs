@@ -64,7 +64,7 @@ public class LauncherTests
         Hooks.AnyKey -= count;
 
         Assert.True(ctrlHeld);
-        Assert.Equal(4, anyKeys);
+        Assert.Equal(1, anyKeys);
         Assert.Equal(new[] { Keys.ControlKey, Keys.ControlKey, Keys.Escape }, seen.ToArray());
     }
 }

@@ -201,6 +201,10 @@ namespace TorvaVel
                         {
                             HighestScore = play.Score;
                         }
+                        if (play.Level > HighestLevel)
+                        {
+                            HighestLevel = play.Level;
+                        }
                         m_lPlayRecords.Add(play);
                         m_PlayRecord = play;
                     }
@@ -217,6 +221,11 @@ namespace TorvaVel
                     else
                     {
                         m_sRightWrongRatio = Right.ToString() + "/0";
+                    }
+                    if (Right > 0)
+                    {
+                        f = (float)AnswerTime.TotalSeconds / (float)Right;
+                        m_sAvgAnswerTime = f.ToString("0.00");
                     }
                     NumberOfPlays = m_lPlayRecords.Count;
                 }

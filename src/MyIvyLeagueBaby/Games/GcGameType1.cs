@@ -255,7 +255,7 @@ namespace TorvaVel
                 }
             }
             if (m_CurrentObject >= 0) m_Objects[m_CurrentObject].Update(gameTime);
-            if (m_FWInput.IsButtonPressed(2)) m_Particle.EnableEmitter("MouseEmitter");
+            if (m_FWInput.IsButtonPressed(2)) { m_Emitter.SetPosition(m_FWInput.MouseX, m_FWInput.MouseY); m_Particle.EnableEmitter("MouseEmitter"); }
             base.Update(gameTime);
         }
         #endregion

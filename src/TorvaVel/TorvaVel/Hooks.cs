@@ -24,7 +24,7 @@ namespace TorvaVel
 		public delegate void SpecialKeyPress();
 
 		/// <summary>
-		/// Raised for each key press seen, swallowed or not.
+		/// Raised for each special key that is swallowed, so that it still counts as a key for the game.
 		/// </summary>
 		public static event SpecialKeyPress AnyKey;
 
@@ -95,13 +95,15 @@ namespace TorvaVel
 			if ( !down )
 				return false;
 
-			if ( AnyKey != null )
+			bool swallow = m_bSpecialKeysOff && IsSpecialKey( key );
+
+			if ( swallow && AnyKey != null )
 				AnyKey();
 
 			if ( FWInput.IsCtrlDown && FWInput.IsAltDown && key == Keys.Delete )
 				m_Game.CtrlAltDelete();
 
-			return m_bSpecialKeysOff && IsSpecialKey( key );
+			return swallow;
 		}
 
 		/// <summary>

@@ -112,7 +112,7 @@ namespace CYNORIA.FWGui
             set 
             {
                 float rem = (float)Math.IEEERemainder(value, m_fStep);
-                m_Value = MathHelper.Clamp((value / m_fStep - rem) * m_fStep, m_fMin, m_fMax);
+                m_Value = MathHelper.Clamp(value - rem, m_fMin, m_fMax);
                 m_fValue = (m_Value - m_fMin) / (m_fMax - m_fMin);
                 UpdateSliderPosition();
                 if (Changed != null) Changed((float)Value);
@@ -209,7 +209,7 @@ namespace CYNORIA.FWGui
 
                     float value = m_fMin + (m_fMax - m_fMin) * m_fValue;
                     float rem = (float)Math.IEEERemainder(value, m_fStep);
-                    float fValue = MathHelper.Clamp((value / m_fStep - rem) * m_fStep, m_fMin, m_fMax);
+                    float fValue = MathHelper.Clamp(value - rem, m_fMin, m_fMax);
                     if (fValue != m_Value)
                     {
                         m_bChanged = true;
