@@ -319,6 +319,29 @@ public class GamesTests
     }
 
     [Fact]
+    public void Type2aPlaysWithOneColourAndALetterWithoutItsWord()
+    {
+        string letters = File.ReadAllText("Games/FindLetter.xml").Replace(" word=\"Ball\"", "").Replace("Find the Letter", "zz One Colour");
+        foreach (string colour in new[] { "0\" green=\"160\" blue=\"0", "0\" green=\"0\" blue=\"255", "255\" green=\"140\" blue=\"0" })
+            letters = letters.Replace("<color red=\"" + colour + "\" />", "");
+        File.WriteAllText("Games/zzOneColour.xml", letters);
+        try
+        {
+            Play("Games/zzOneColour.xml", game =>
+            {
+                CloseDescription(game);
+                Key("b");
+                Thread.Sleep(2000);                                   // the word-less letter's animation is drawn
+                Key("a");
+                Thread.Sleep(2000);
+                Key("c");
+                Xdo.Until(() => Cues().Contains("Hooray"));
+            });
+        }
+        finally { File.Delete("Games/zzOneColour.xml"); }
+    }
+
+    [Fact]
     public void Type3WritesEachKnownKeyInTheNextSlot()
     {
         Play("Games/TypingBoard.xml", game =>
@@ -332,6 +355,20 @@ public class GamesTests
             AssertColor(40, 40, 120, Pixel(game, 10, 16));      // "A" in the font's colour, first slot
             AssertColor(255, 255, 255, Pixel(game, 40, 10));    // the star's image in the next
         });
+
+        File.WriteAllText("Games/zzTall.xml", File.ReadAllText("Games/TypingBoard.xml").Replace("Typing Board", "zz Tall").Replace("spacing=\"4\"", "spacing=\"300\"").Replace("scale=\"0.5\"", "scale=\"2\""));
+        try
+        {
+            Play("Games/zzTall.xml", game =>
+            {
+                CloseDescription(game);
+                Key("a a a s a a a");                                   // the star wraps to the second row, the last "a" to the third
+                object star = ((System.Collections.IEnumerable)Field(Current(), "m_lObjects")).Cast<object>().Single(o => (bool)Field(o, "m_bIsImage"));
+                Assert.Equal(32f, ((Microsoft.Xna.Framework.Vector2)Field(star, "m_vTargetPosition")).Y);
+                Assert.Equal(32 + 128, Field(Current(), "m_iLine"));
+            });
+        }
+        finally { File.Delete("Games/zzTall.xml"); }
     }
 
     [Fact]
@@ -422,6 +459,11 @@ public class GamesTests
             Key("9 BackSpace " + count);                                      // the pause sends it
             Wait(() => Cues().Contains("Correct"));
             Wait(() => Stats().Score == 10);
+            Wait(() => State() == "PLAYING");
+            Key(((System.Collections.Generic.List<int>)Field(Current(), "m_lObjectCounts"))[1].ToString());
+            Wait(() => Cues().Contains("Level2"));                            // the next level counts its own objects from one
+            Wait(() => Cues().SkipWhile(c => c != "Level2").Contains("NowYou"));
+            Assert.Equal(new[] { "Number1", "Number2", "Number3", "Number4", "Number5", "NowYou" }, Cues().SkipWhile(c => c != "Level2").Skip(3).Take(6));
         });
     }
 
@@ -528,6 +570,9 @@ public class GamesTests
         stats.Score = 30;
         stats.CreateNewPlayRecord();                                         // a play without points is not kept
         stats.Dispose();
+        StatsKeeper unused = new StatsKeeper(new Microsoft.Xna.Framework.Game(), name + "Unused");
+        unused.Initialize();
+        unused.Dispose();                                                    // closed before any group was chosen
 
         StatsKeeper again = new StatsKeeper(new Microsoft.Xna.Framework.Game(), name);
         again.Initialize();

@@ -1,12 +1,15 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
+using System.Threading;
 using System.Xml;
 using CYNORIA.FWAudio;
 using CYNORIA.FWTextures;
 using CYNORIA;
 using Microsoft.Xna.Framework;
+using TorvaVel;
 using Xunit;
 
 public class RulesTests
@@ -36,6 +39,25 @@ public class RulesTests
         FWVarType word = new FWVarType("apple");
         Assert.False(word.IsNumber);
         Assert.Equal("apple", word.m_String);
+    }
+
+    [Fact]
+    public void NumbersInTheGameFilesReadAlikeInACommaCulture()
+    {
+        CultureInfo culture = Thread.CurrentThread.CurrentCulture;
+        Thread.CurrentThread.CurrentCulture = new CultureInfo("de-DE");
+        try
+        {
+            Game game = new Game();
+            new FWSystemVariables(game).SetVar("{half}", 0.5f);
+            XmlDocument doc = new XmlDocument();
+            doc.LoadXml("<frame seconds=\"0.5\" />");
+            Assert.Equal(0.5f, new AnimationFrame(new GcGameType1(game, doc, "x"), doc.DocumentElement).DisplaySeconds);
+            Assert.Equal(0.5f, new GCSound(game, "Baby/Sounds/Pop;0.5").Time);
+            Assert.Equal(2.5f, new FWVarType("2.5").GetFloat);
+            Assert.Equal(0.75, FWHelper.AlgebraValue("({half}+1)*0.5"));
+        }
+        finally { Thread.CurrentThread.CurrentCulture = culture; }
     }
 
     [Fact]

@@ -22,7 +22,10 @@ public class SettingsTests
         GameConfig.Volume = 0.25f;
         GameConfig.LastGame = "Games/Shapes.xml";
         GameConfig.SetCustomSetting("GC6", "difficulty", "3");
-        GameConfig.Save();
+        System.Globalization.CultureInfo culture = System.Threading.Thread.CurrentThread.CurrentCulture;
+        System.Threading.Thread.CurrentThread.CurrentCulture = new System.Globalization.CultureInfo("de-DE");   // a comma culture writes the same file
+        try { GameConfig.Save(); }
+        finally { System.Threading.Thread.CurrentThread.CurrentCulture = culture; }
 
         XmlDocument doc = new XmlDocument();
         doc.Load(file);

@@ -115,9 +115,9 @@ namespace TorvaVel
 			// sound will automatically add itself, so it doesn't need to be added here.
 			m_Sound = new GCSound(Game, xml.GetAttribute("sound"));
 			
-			if(xml.HasAttribute("popTime")) m_fPopTime = (float)System.Convert.ToDouble(xml.GetAttribute("popTime"));
-			if(xml.HasAttribute("displayTime")) m_fDisplayTime = (float)System.Convert.ToDouble(xml.GetAttribute("displayTime"));
-			if(xml.HasAttribute("scale")) m_fScale = (float)System.Convert.ToDouble(xml.GetAttribute("scale"));
+			if(xml.HasAttribute("popTime")) m_fPopTime = (float)System.Convert.ToDouble(xml.GetAttribute("popTime"), System.Globalization.CultureInfo.InvariantCulture);
+			if(xml.HasAttribute("displayTime")) m_fDisplayTime = (float)System.Convert.ToDouble(xml.GetAttribute("displayTime"), System.Globalization.CultureInfo.InvariantCulture);
+			if(xml.HasAttribute("scale")) m_fScale = (float)System.Convert.ToDouble(xml.GetAttribute("scale"), System.Globalization.CultureInfo.InvariantCulture);
 			
 			Game.Components.Add(this);
 		}

@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Collections.Generic;
 using System.Text;
 using System.Xml;
@@ -36,7 +37,7 @@ namespace CYNORIA
                 int last = s.IndexOf(')', index);
                 string newString = s.Substring(index, last - index);
                 double result = _AlgebraValue(newString);
-                s = s.Replace("(" + newString + ")", result.ToString());
+                s = s.Replace("(" + newString + ")", result.ToString(CultureInfo.InvariantCulture));
             }
 
             string number = "";
@@ -89,16 +90,16 @@ namespace CYNORIA
                 if (arrayString[x] == "/")
                 {
                     double num = 0;
-                    num = Convert.ToDouble(arrayString[x - 1]) / Convert.ToDouble(arrayString[x + 1]);
-                    arrayString[x - 1] = num.ToString();
+                    num = Convert.ToDouble(arrayString[x - 1], CultureInfo.InvariantCulture) / Convert.ToDouble(arrayString[x + 1], CultureInfo.InvariantCulture);
+                    arrayString[x - 1] = num.ToString(CultureInfo.InvariantCulture);
                     arrayString.RemoveRange(x, 2);
                     x--;
                 }
                 else if (arrayString[x] == "*")
                 {
                     double num = 0;
-                    num = Convert.ToDouble(arrayString[x - 1]) * Convert.ToDouble(arrayString[x + 1]);
-                    arrayString[x - 1] = num.ToString();
+                    num = Convert.ToDouble(arrayString[x - 1], CultureInfo.InvariantCulture) * Convert.ToDouble(arrayString[x + 1], CultureInfo.InvariantCulture);
+                    arrayString[x - 1] = num.ToString(CultureInfo.InvariantCulture);
                     arrayString.RemoveRange(x, 2);
                     x--;
                 }
@@ -111,23 +112,23 @@ namespace CYNORIA
                 if (arrayString[x] == "+")
                 {
                     double num = 0;
-                    num = Convert.ToDouble(arrayString[x - 1]) + Convert.ToDouble(arrayString[x + 1]);
-                    arrayString[x - 1] = num.ToString();
+                    num = Convert.ToDouble(arrayString[x - 1], CultureInfo.InvariantCulture) + Convert.ToDouble(arrayString[x + 1], CultureInfo.InvariantCulture);
+                    arrayString[x - 1] = num.ToString(CultureInfo.InvariantCulture);
                     arrayString.RemoveRange(x, 2);
                     x--;
                 }
                 else if (arrayString[x] == "-")
                 {
                     double num = 0;
-                    num = Convert.ToDouble(arrayString[x - 1]) - Convert.ToDouble(arrayString[x + 1]);
-                    arrayString[x - 1] = num.ToString();
+                    num = Convert.ToDouble(arrayString[x - 1], CultureInfo.InvariantCulture) - Convert.ToDouble(arrayString[x + 1], CultureInfo.InvariantCulture);
+                    arrayString[x - 1] = num.ToString(CultureInfo.InvariantCulture);
                     arrayString.RemoveRange(x, 2);
                     x--;
                 }
             }
 
             // [1,*,2,+,3,/,4]
-            return System.Convert.ToDouble(arrayString[0]);
+            return System.Convert.ToDouble(arrayString[0], CultureInfo.InvariantCulture);
         }
 
         public static double AlgebraValue(string s)
@@ -182,7 +183,7 @@ namespace CYNORIA
 
             if (e.HasAttribute("red"))
             {
-                red = (float)System.Convert.ToDouble(e.GetAttribute("red"));
+                red = (float)System.Convert.ToDouble(e.GetAttribute("red"), CultureInfo.InvariantCulture);
                 if (red > 1.0f)
                 {
                     red = red / 255.0f;
@@ -190,7 +191,7 @@ namespace CYNORIA
             }
             if (e.HasAttribute("green"))
             {
-                green = (float)System.Convert.ToDouble(e.GetAttribute("green"));
+                green = (float)System.Convert.ToDouble(e.GetAttribute("green"), CultureInfo.InvariantCulture);
                 if (green > 1.0f)
                 {
                     green = green / 255.0f;
@@ -198,7 +199,7 @@ namespace CYNORIA
             }
             if (e.HasAttribute("blue"))
             {
-                blue = (float)System.Convert.ToDouble(e.GetAttribute("blue"));
+                blue = (float)System.Convert.ToDouble(e.GetAttribute("blue"), CultureInfo.InvariantCulture);
                 if (blue > 1.0f)
                 {
                     blue = blue / 255.0f;
@@ -206,7 +207,7 @@ namespace CYNORIA
             }
             if (e.HasAttribute("alpha"))
             {
-                alpha = (float)System.Convert.ToDouble(e.GetAttribute("alpha"));
+                alpha = (float)System.Convert.ToDouble(e.GetAttribute("alpha"), CultureInfo.InvariantCulture);
                 if (alpha > 1.0f)
                 {
                     alpha = alpha / 255.0f;
@@ -272,11 +273,11 @@ namespace CYNORIA
 
             if (e.HasAttribute("x"))
             {
-                x = (float)System.Convert.ToDouble(e.GetAttribute("x"));
+                x = (float)System.Convert.ToDouble(e.GetAttribute("x"), CultureInfo.InvariantCulture);
             }
             if (e.HasAttribute("y"))
             {
-                y = (float)System.Convert.ToDouble(e.GetAttribute("y"));
+                y = (float)System.Convert.ToDouble(e.GetAttribute("y"), CultureInfo.InvariantCulture);
             }
 
             return new Vector2((float)x, (float)y);
@@ -320,7 +321,7 @@ namespace CYNORIA
 
         public static string HandleRandomString(string s)
         {
-            return HandleRandomFloat(s).ToString();
+            return HandleRandomFloat(s).ToString(CultureInfo.InvariantCulture);
         }
 
         public static float HandleRandomFloat(string s)
@@ -328,8 +329,8 @@ namespace CYNORIA
             string[] parameters = new string[4];
             parameters = s.Split('(', ',', ')');
 
-            float min = (float)System.Convert.ToDouble(parameters[1]);
-            float max = (float)System.Convert.ToDouble(parameters[2]);
+            float min = (float)System.Convert.ToDouble(parameters[1], CultureInfo.InvariantCulture);
+            float max = (float)System.Convert.ToDouble(parameters[2], CultureInfo.InvariantCulture);
 
             if (min > max)
             {

@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Linq;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Audio;
@@ -27,7 +28,7 @@ namespace TorvaVel
                 {
 
                     string[] split = sSound.Split(';');
-                    Time = (float ) Convert.ToDouble(split[1]);
+                    Time = (float ) Convert.ToDouble(split[1], CultureInfo.InvariantCulture);
                     Sound = split[0];
 
                 }

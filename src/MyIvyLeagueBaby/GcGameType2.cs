@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Collections.Generic;
 using System.Xml;
 using Microsoft.Xna.Framework;
@@ -250,7 +251,7 @@ namespace TorvaVel
 
             float fReload = 1.0f;
             if (docElt.HasAttribute("reloadTime"))
-                fReload = (float)Convert.ToDouble(docElt.GetAttribute("reloadTime"));
+                fReload = (float)Convert.ToDouble(docElt.GetAttribute("reloadTime"), CultureInfo.InvariantCulture);
 
             // Colors
             XmlNodeList xNodes = docElt.SelectNodes("color");
@@ -346,7 +347,7 @@ namespace TorvaVel
                     CYNORIA.FWDebug.Error(e);
                     throw e;
                 }
-                m_fAnimationStart = (float)Convert.ToDouble(xml.GetAttribute("animationStart"));
+                m_fAnimationStart = (float)Convert.ToDouble(xml.GetAttribute("animationStart"), CultureInfo.InvariantCulture);
             }
             #endregion
 

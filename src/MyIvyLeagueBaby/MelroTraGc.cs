@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Collections.Generic;
 using CYNORIA;
 using CYNORIA.FWAudio;
@@ -597,7 +598,7 @@ namespace TorvaVel
                 m_fwFont = new FWFont(base.Game, xmlFont.GetAttribute("texFont"));
                 if (xmlFont.HasAttribute("scale"))
                 {
-                    m_fFontScale = (float)Convert.ToDouble(xmlFont.GetAttribute("scale"));
+                    m_fFontScale = (float)Convert.ToDouble(xmlFont.GetAttribute("scale"), CultureInfo.InvariantCulture);
                 }
                 XmlElement xmlColor = (XmlElement)xmlFont.SelectSingleNode(@"color");
                 if (xmlColor != null)

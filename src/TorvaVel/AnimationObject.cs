@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Collections.Generic;
 using System.Linq;
 using System.Xml;
@@ -194,7 +195,7 @@ namespace TorvaVel
 				System.Xml.XmlElement xmlSE = (System.Xml.XmlElement)xml_n;
 				m_lEmitters.Add(new StartParticleEmitter( base.Game, xmlSE ));
 				if( xmlSE.HasAttribute("displaytime" ) )
-					m_fAnimationTime = (float)Convert.ToDouble( xmlSE.GetAttribute("displaytime" ));
+					m_fAnimationTime = (float)Convert.ToDouble( xmlSE.GetAttribute("displaytime" ), CultureInfo.InvariantCulture);
 			}
 			
 			System.Xml.XmlNodeList framesXML = xml.SelectNodes("frame");

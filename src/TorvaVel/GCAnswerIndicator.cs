@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
@@ -182,7 +183,7 @@ namespace TorvaVel
 
             if (xml.HasAttribute("scale"))
             {
-                m_fScale = (float)Convert.ToDouble(xml.GetAttribute("scale"));
+                m_fScale = (float)Convert.ToDouble(xml.GetAttribute("scale"), CultureInfo.InvariantCulture);
             }
 
             if (xml.HasAttribute("startPos"))
@@ -210,7 +211,7 @@ namespace TorvaVel
 
             if(xml.HasAttribute("emmitterTime"))
             {
-                m_fEmmitterTime = (float)Convert.ToDouble(xml.GetAttribute("emmitterTime"));
+                m_fEmmitterTime = (float)Convert.ToDouble(xml.GetAttribute("emmitterTime"), CultureInfo.InvariantCulture);
             }
 
             if (xml.HasAttribute("default"))

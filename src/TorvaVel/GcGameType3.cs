@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Collections.Generic;
 using System.Linq;
 using Microsoft.Xna.Framework;
@@ -78,15 +79,15 @@ namespace TorvaVel
                             if (kObject.IsImage)
                             {
                                 TypeObject tObject = new TypeObject(Game, kObject, new Vector2(m_iColumn, m_iLine), new Vector2(0, 0));
-                                if (tObject.Height > m_iLineHeight)
-                                {
-                                    m_iLineHeight = tObject.Height;
-                                }
                                 if ((m_iColumn + tObject.Width) > m_ScreenWidth)
                                 {
                                     m_iColumn = 0;
                                     m_iLine += m_iLineHeight;
                                     m_iLineHeight = 0;
+                                }
+                                if (tObject.Height > m_iLineHeight)
+                                {
+                                    m_iLineHeight = tObject.Height;
                                 }
                                 if ((m_iLine + tObject.Height) > m_ScreenHeight)
                                 {
@@ -101,15 +102,15 @@ namespace TorvaVel
                             else
                             {
                                 float fwidth = m_fwFont.MeasureText(kObject.Text, m_fFontScale);
-                                if ((m_fwFont.LineHeight * m_fFontScale) > m_iLineHeight)
-                                {
-                                    m_iLineHeight = (int)(m_fwFont.LineHeight * m_fFontScale);
-                                }
                                 if ((m_iColumn + fwidth) > m_ScreenWidth)
                                 {
                                     m_iColumn = 0;
                                     m_iLine += m_iLineHeight;
                                     m_iLineHeight = 0;
+                                }
+                                if ((m_fwFont.LineHeight * m_fFontScale) > m_iLineHeight)
+                                {
+                                    m_iLineHeight = (int)(m_fwFont.LineHeight * m_fFontScale);
                                 }
                                 if ((m_iLine + m_fwFont.LineHeight) > m_ScreenHeight)
                                 {
@@ -372,7 +373,7 @@ namespace TorvaVel
 
                 if (xml.HasAttribute("scale"))
                 {
-                    m_fScale = (float)Convert.ToDouble(xml.GetAttribute("scale"));
+                    m_fScale = (float)Convert.ToDouble(xml.GetAttribute("scale"), CultureInfo.InvariantCulture);
                 }
             }
         }

@@ -95,7 +95,7 @@ namespace TorvaVel
 
             public void PrintToFile(string sFileName)
             {
-                if (m_GroupRecord.m_PlayRecord != null)
+                if (m_GroupRecord != null && m_GroupRecord.m_PlayRecord != null)
                 {
                     StreamWriter sw = new StreamWriter(sFileName);
                     sw.WriteLine("Last Game");

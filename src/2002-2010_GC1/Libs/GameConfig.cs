@@ -253,10 +253,10 @@ namespace CYNORIA
 				m_sLastGame = xeRoot.GetAttribute("lastGame");
 			
 			if(xeRoot.HasAttribute("volume"))
-				m_fVolume = (float)System.Convert.ToDouble(xeRoot.GetAttribute("volume"));
+				m_fVolume = (float)System.Convert.ToDouble(xeRoot.GetAttribute("volume"), System.Globalization.CultureInfo.InvariantCulture);
 			
 			if(xeRoot.HasAttribute("mouseSpeed"))
-				m_fMouseSpeed = (float)System.Convert.ToDouble(xeRoot.GetAttribute("mouseSpeed"));			
+				m_fMouseSpeed = (float)System.Convert.ToDouble(xeRoot.GetAttribute("mouseSpeed"), System.Globalization.CultureInfo.InvariantCulture);			
 			
 			System.Xml.XmlNodeList xlDisplay = xeRoot.SelectNodes("display");
 			
@@ -345,9 +345,9 @@ namespace CYNORIA
 			// Save the last game played.
 			xeRoot.SetAttribute("lastGame", m_sLastGame);
 			// Save the Volume option.
-			xeRoot.SetAttribute("volume", m_fVolume.ToString("0.00"));
+			xeRoot.SetAttribute("volume", m_fVolume.ToString("0.00", System.Globalization.CultureInfo.InvariantCulture));
 			// Save the mouse speed option.
-			xeRoot.SetAttribute("mouseSpeed", m_fMouseSpeed.ToString("0.00"));
+			xeRoot.SetAttribute("mouseSpeed", m_fMouseSpeed.ToString("0.00", System.Globalization.CultureInfo.InvariantCulture));
 			
 			// Save Display Size if it has changed.
 			System.Xml.XmlNodeList xlDisplay = xeRoot.SelectNodes("display");

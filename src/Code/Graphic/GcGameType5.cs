@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Collections.Generic;
 
 using Microsoft.Xna.Framework;
@@ -161,16 +162,16 @@ namespace TorvaVel
             }
 
             CYNORIA.FWDebug.Info("Getting \"startScale\" from <textPositions>.");
-            float fStartScale = (float)Convert.ToDouble(xmlTextPos.GetAttribute("startScale"));
+            float fStartScale = (float)Convert.ToDouble(xmlTextPos.GetAttribute("startScale"), CultureInfo.InvariantCulture);
             CYNORIA.FWDebug.Info("Got \"startScale\" : " + fStartScale.ToString());
             CYNORIA.FWDebug.Info("Getting \"endScale\" from <textPositions>.");
-            float fEndScale = (float)Convert.ToDouble(xmlTextPos.GetAttribute("endScale"));
+            float fEndScale = (float)Convert.ToDouble(xmlTextPos.GetAttribute("endScale"), CultureInfo.InvariantCulture);
             CYNORIA.FWDebug.Info("Got \"endScale\" : " + fEndScale.ToString());
             CYNORIA.FWDebug.Info("Getting \"scalePause\" from <textPositions>.");
-            float fScalePause = (float)Convert.ToDouble(xmlTextPos.GetAttribute("scalePause"));
+            float fScalePause = (float)Convert.ToDouble(xmlTextPos.GetAttribute("scalePause"), CultureInfo.InvariantCulture);
             CYNORIA.FWDebug.Info("Got \"scalePause\" : " + fScalePause.ToString());
             CYNORIA.FWDebug.Info("Getting \"scaleTime\" from <textPositions>.");
-            float fScaleTime = (float)Convert.ToDouble(xmlTextPos.GetAttribute("scaleTime"));
+            float fScaleTime = (float)Convert.ToDouble(xmlTextPos.GetAttribute("scaleTime"), CultureInfo.InvariantCulture);
             CYNORIA.FWDebug.Info("Got \"scaleTime\" : " + fScaleTime.ToString());
             CYNORIA.FWDebug.Info("Getting \"startPos\" from <textPositions>.");
             Vector2 v2StartPos = FWHelper.Vector2FromString(xmlTextPos.GetAttribute("startPos"));
@@ -210,7 +211,7 @@ namespace TorvaVel
                     m_sMyText = xml.GetAttribute("text");
 
                 if (xml.HasAttribute("time"))
-                    m_fDisTime = (float)Convert.ToDouble(xml.GetAttribute("time"));
+                    m_fDisTime = (float)Convert.ToDouble(xml.GetAttribute("time"), CultureInfo.InvariantCulture);
             }
 
             public override void Activate()

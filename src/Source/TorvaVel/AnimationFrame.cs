@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Linq;
 using System.Xml;
 
@@ -373,7 +374,7 @@ namespace TorvaVel
 
             if (e.HasAttribute("seconds"))
             {
-                m_DisplaySeconds = (float) Convert.ToDouble(e.GetAttribute("seconds"));
+                m_DisplaySeconds = (float) Convert.ToDouble(e.GetAttribute("seconds"), CultureInfo.InvariantCulture);
             }
             else
             {

@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Collections.Generic;
 using System.Linq;
 
@@ -209,7 +210,7 @@ namespace TorvaVel
                     throw e;
                 }
 
-                m_fAnimationStart = (float)Convert.ToDouble(xml.GetAttribute("animationStart"));
+                m_fAnimationStart = (float)Convert.ToDouble(xml.GetAttribute("animationStart"), CultureInfo.InvariantCulture);
 
                 return;
             }
@@ -310,7 +311,7 @@ namespace TorvaVel
                                     do
                                     {
                                         m_iColor = FWHelper.IntRandom(0, m_iMaxColor);
-                                    } while ((m_iColor == m_iLastColor1) || (m_iColor == m_iLastColor2));
+                                    } while ((m_iColor == m_iLastColor1 && m_iMaxColor > 1) || (m_iColor == m_iLastColor2 && m_iMaxColor > 2));
 
                                     m_iLastColor2 = m_iLastColor1;
                                     m_iLastColor1 = m_iColor;
@@ -421,7 +422,7 @@ namespace TorvaVel
                     m_fwFont.DrawText(m_SpriteBatch, x.Word, rect2, FWText.HorizJust.Left, FWText.VertJust.Top,
                         m_cFontColor, m_fFontScale);
 
-                    m_fwFont.DrawText(m_SpriteBatch, x.Word.Substring(0, 1), rect2, FWText.HorizJust.Left,
+                    m_fwFont.DrawText(m_SpriteBatch, x.Word.Substring(0, Math.Min(1, x.Word.Length)), rect2, FWText.HorizJust.Left,
                         FWText.VertJust.Top, x.Color, m_fFontScale);
                 }
             }
@@ -460,7 +461,7 @@ namespace TorvaVel
 
             if (root.HasAttribute("reloadTime"))
             {
-                fReloadTime = (float)Convert.ToDouble(root.GetAttribute("reloadTime"));
+                fReloadTime = (float)Convert.ToDouble(root.GetAttribute("reloadTime"), CultureInfo.InvariantCulture);
             }
 
             // Color definitions.

@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 
 using Microsoft.Xna.Framework;
 
@@ -62,7 +63,7 @@ namespace TorvaVel
                 throw e;
             }
 
-            m_fSeconds = (float)Convert.ToDouble(xml.GetAttribute("startTime"));
+            m_fSeconds = (float)Convert.ToDouble(xml.GetAttribute("startTime"), CultureInfo.InvariantCulture);
 
             // See which emitter to start
             if (!xml.HasAttribute("name"))

@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 
 namespace CYNORIA
 {
@@ -65,7 +66,7 @@ namespace CYNORIA
                 m_iValue += 1;
 
             m_byValue = (byte)m_iValue;
-            m_String = m_fValue.ToString();
+            m_String = m_fValue.ToString(CultureInfo.InvariantCulture);
         }
 
         public void Set( int value )
@@ -134,7 +135,7 @@ namespace CYNORIA
                 {
                     // try to convert this to a number
                     // if it fails it will go into the catch
-                    Set( (float)Convert.ToDouble(value) );
+                    Set( (float)Convert.ToDouble(value, CultureInfo.InvariantCulture) );
                 
                     m_VarType = VARTYPE.CONSTANT;
                 }

@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Xml;
 using System.Collections.Generic;
 using Microsoft.Xna.Framework;
@@ -100,7 +101,7 @@ namespace TorvaVel
                         m_iObjectCount = Convert.ToInt32(xml.GetAttribute("objects"));
 
                     if (xml.HasAttribute("scale"))
-                        m_fScale = (float)Convert.ToDouble(xml.GetAttribute("scale"));
+                        m_fScale = (float)Convert.ToDouble(xml.GetAttribute("scale"), CultureInfo.InvariantCulture);
 
                     if (xml.HasAttribute("moveNextLevelIn"))
                         m_iMoveNextLevelIn = Convert.ToInt32(xml.GetAttribute("moveNextLevelIn"));
@@ -787,6 +788,8 @@ namespace TorvaVel
             }
 
             int maxW = 0;
+            foreach (GC8AnswerObject obj in m_slAnswerObjects.Values)
+                maxW = Math.Max(maxW, obj.Width);
             for (int i = m_slAnswerObjects.Count; i < m_GameLevel.AnswerOptions; i++)
             {
                 int val = 0;
@@ -943,6 +946,7 @@ namespace TorvaVel
                 case GC8GameState.STARTING:
                     m_iCorrect = 0;
                     m_iWrong = 0;
+                    m_iLastCount = 0;
                     m_GameLevel = m_slGameLevels.Values[m_iLevel];
                     m_Stats.Level = m_GameLevel.iLevel;
 
@@ -1328,7 +1332,7 @@ namespace TorvaVel
                 m_v2ScorePosition.Y = nYPos.GetFloat;
 
                 if (xmlScore.HasAttribute("scale"))
-                    m_fScoreScale = (float)Convert.ToDouble(xmlScore.GetAttribute("scale"));
+                    m_fScoreScale = (float)Convert.ToDouble(xmlScore.GetAttribute("scale"), CultureInfo.InvariantCulture);
             }
             #endregion
             #region Read Answer Indicator
@@ -1351,14 +1355,14 @@ namespace TorvaVel
             #endregion
 
             if (xmlMain.HasAttribute("baseTime"))
-                m_fBaseTime = (float)Convert.ToDouble(xmlMain.GetAttribute("baseTime"));
+                m_fBaseTime = (float)Convert.ToDouble(xmlMain.GetAttribute("baseTime"), CultureInfo.InvariantCulture);
 
             #region Read Answer Settings
             XmlElement xmlAnswer = (XmlElement)xmlMain.SelectSingleNode("answerSettings");
             if (xmlAnswer != null)
             {
                 if (xmlAnswer.HasAttribute("scale"))
-                    m_answerScale = (float)Convert.ToDouble(xmlAnswer.GetAttribute("scale"));
+                    m_answerScale = (float)Convert.ToDouble(xmlAnswer.GetAttribute("scale"), CultureInfo.InvariantCulture);
 
                 if (xmlAnswer.HasAttribute("yPos"))
                     m_answerYPos = new CYNORIA.FWVarType(xmlAnswer.GetAttribute("yPos"));

@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Collections.Generic;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
@@ -234,9 +235,9 @@ namespace CYNORIA.FWGui
                 m_Button.SetVertical(m_bVertical);
                 return true;
             }
-            else if (name == "step") { m_fStep = (float)Convert.ToDouble(value); return true; }
-            else if (name == "min") { m_fMin = (float)Convert.ToDouble(value); return true; }
-            else if (name == "max") { m_fMax = (float)Convert.ToDouble(value); return true; }
+            else if (name == "step") { m_fStep = (float)Convert.ToDouble(value, CultureInfo.InvariantCulture); return true; }
+            else if (name == "min") { m_fMin = (float)Convert.ToDouble(value, CultureInfo.InvariantCulture); return true; }
+            else if (name == "max") { m_fMax = (float)Convert.ToDouble(value, CultureInfo.InvariantCulture); return true; }
             else if (name == "format") { m_sFormat = value; return true; }
             bool bReturn = base.ProcessSetting(name, value);
             return bReturn;

@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Collections.Generic;
 using System.Xml;
 using Microsoft.Xna.Framework;
@@ -666,7 +667,7 @@ namespace TorvaVel
                 m_v2ScorePosition.Y = var_y.GetFloat;
                 if ( xmlScore.HasAttribute("scale") )
                 {
-                    m_fScoreScale = (float)Convert.ToDouble(xmlScore.GetAttribute("scale"));
+                    m_fScoreScale = (float)Convert.ToDouble(xmlScore.GetAttribute("scale"), CultureInfo.InvariantCulture);
                 }
             }
 
@@ -680,7 +681,7 @@ namespace TorvaVel
 
                 if ( xmlAnswer.HasAttribute("scale") )
                 {
-                    m_fAnswerScale = (float)Convert.ToDouble(xmlAnswer.GetAttribute("scale"));
+                    m_fAnswerScale = (float)Convert.ToDouble(xmlAnswer.GetAttribute("scale"), CultureInfo.InvariantCulture);
                 }
             }
 

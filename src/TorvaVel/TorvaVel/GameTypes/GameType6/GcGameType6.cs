@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Collections.Generic;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
@@ -448,10 +449,10 @@ namespace TorvaVel
                     m_iObjectCount = Convert.ToInt32(xml.GetAttribute("objects"));
 
                 if (xml.HasAttribute("scale") == true)
-                    m_fScale = (float)Convert.ToDouble(xml.GetAttribute("scale"));
+                    m_fScale = (float)Convert.ToDouble(xml.GetAttribute("scale"), CultureInfo.InvariantCulture);
 
                 if (xml.HasAttribute("rotation") == true)
-                    m_fRotation = (float)Convert.ToDouble(xml.GetAttribute("rotation"));
+                    m_fRotation = (float)Convert.ToDouble(xml.GetAttribute("rotation"), CultureInfo.InvariantCulture);
 
                 if (xml.HasAttribute("moveNextLevelIn") == true)
                     m_iMoveNextLevelIn = Convert.ToInt32(xml.GetAttribute("moveNextLevelIn"));
@@ -662,7 +663,7 @@ namespace TorvaVel
 
                 LoadXml();
 
-                m_fDifficulty = (float)Convert.ToDouble(CYNORIA.GameConfig.GetCustomSetting(m_sXmlGameName, "difficulty", "3"));
+                m_fDifficulty = (float)Convert.ToDouble(CYNORIA.GameConfig.GetCustomSetting(m_sXmlGameName, "difficulty", "3"), CultureInfo.InvariantCulture);
 
                 m_Emmiter = m_Particle.GetEmitter("shapeExplosion");
 
@@ -1443,10 +1444,10 @@ namespace TorvaVel
 
             XmlElement xeRoot = m_xmlDoc.DocumentElement;
             if (xeRoot.HasAttribute("helpTime1") == true)
-                m_fHelpTime1 = (float)Convert.ToDouble(xeRoot.GetAttribute("helpTime1"));
+                m_fHelpTime1 = (float)Convert.ToDouble(xeRoot.GetAttribute("helpTime1"), CultureInfo.InvariantCulture);
 
             if (xeRoot.HasAttribute("helpTime2") == true)
-                m_fHelpTime2 = (float)Convert.ToDouble(xeRoot.GetAttribute("helpTime2"));
+                m_fHelpTime2 = (float)Convert.ToDouble(xeRoot.GetAttribute("helpTime2"), CultureInfo.InvariantCulture);
 
             m_xmlAnswerIndicator = (XmlElement)xeRoot.SelectSingleNode("answerIndicator");
             if (m_xmlAnswerIndicator == null)
@@ -1457,7 +1458,7 @@ namespace TorvaVel
             }
 
             if (xeRoot.HasAttribute("baseTime") == true)
-                m_fBaseTime = (float)Convert.ToDouble(xeRoot.GetAttribute("baseTime"));
+                m_fBaseTime = (float)Convert.ToDouble(xeRoot.GetAttribute("baseTime"), CultureInfo.InvariantCulture);
 
             XmlElement xeSounds = (XmlElement)xeRoot.SelectSingleNode("generalSounds");
 
