@@ -64,6 +64,7 @@ namespace CYNORIA
             m_ColorTime += m_fElapsedTime;
             m_SizeTime += m_fElapsedTime;
             m_VelocityTime += m_fElapsedTime;
+            m_RotationTime += m_fElapsedTime;
 
             m_Color += m_ColorStep * m_fElapsedTime;
             m_xSize += m_xSizeStep * m_fElapsedTime;

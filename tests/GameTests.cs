@@ -69,6 +69,8 @@ public class GameTests
             Xdo.Send(Title, "mousemove --window %1 123 234");
             Assert.Equal(123, Input(game).MouseX);
             Assert.Equal(234, Input(game).MouseY);
+            Assert.True(Input(game).MouseInRect(new Microsoft.Xna.Framework.Vector2(100, 200), new Microsoft.Xna.Framework.Vector2(30, 40)));
+            Assert.False(Input(game).MouseInRect(new Microsoft.Xna.Framework.Vector2(100, 200), new Microsoft.Xna.Framework.Vector2(20, 40)));
 
             Xdo.Send(Title, "key --delay 200 ctrl+F11");
             Assert.True(GameConfig.IsLockMouse);
@@ -79,6 +81,12 @@ public class GameTests
             Xdo.Send(Title, "mousemove_relative -- -380 -380");
             Assert.Equal(0, Input(game).MouseX);
             Assert.Equal(0, Input(game).MouseY);
+
+            FWGuiObject legend = Gui(game).GetObject("WinLegend");             // dragged by its title while locked
+            int left = legend.XPos, top = legend.YPos;
+            Xdo.Send(Title, "mousemove_relative -- " + (left + 40) / 2 + " " + (top + 4) / 2);
+            Xdo.Send(Title, "mousedown 1 sleep 0.2 mousemove_relative -- 20 10 sleep 0.2 mouseup 1");
+            Assert.Equal(new Point(left + 40, top + 20), new Point(legend.XPos, legend.YPos));
         });
     }
 

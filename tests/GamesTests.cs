@@ -96,7 +96,7 @@ public class GamesTests
     static void AssertColor(int r, int g, int b, Color c) { Assert.Equal(Color.FromArgb(r, g, b).ToArgb(), c.ToArgb()); }
 
     /// <summary>A protected or private member of a game object, for the test to see where to aim and what followed.</summary>
-    static object Field(object o, string name)
+    internal static object Field(object o, string name)
     {
         for (Type t = o.GetType(); t != null; t = t.BaseType)
         {
@@ -187,6 +187,8 @@ public class GamesTests
             Assert.Equal(3f, GameConfig.MouseSpeed);
             Assert.Equal(GameConfig.MouseSpeed, ((IFWInput)game.Services.GetService(typeof(IFWInput))).MouseSpeed);
 
+            System.Windows.Forms.Application.OpenForms[0].Invoke(new Action(() => ((WinGameDescription)desc).SetDescription("A")));   // a one-letter line
+            Assert.Equal("A<Press Any Key to Close>", text.GetType().GetProperty("Text").GetValue(text));
             Key("a");
             Assert.False(desc.Visible);
             Key("ctrl+F1");
@@ -524,6 +526,7 @@ public class GamesTests
             FWGuiWindow options = (FWGuiWindow)Gui(game).GetObject("Options");
             Assert.True(options.Visible);
             ClickOn(options.GetObject("showHint"));
+            AssertColor(255, 255, 160, Pixel(game, options.GetObject("showHint").XPos + 4, options.GetObject("showHint").YPos + 4));   // the hover colour
             Key("a");
             Assert.False(options.Visible);
             Assert.Equal(false, Field(Current(), "m_bShowCheat"));

@@ -35,6 +35,8 @@ public class RulesTests
     {
         Assert.Equal(6f, new FWVarType("10-4").GetFloat);
         Assert.Equal(800, new FWVarType("{screenWidth}").GetInt);
+        Assert.True(new FWVarType("{screenWidth}").IsNumber);
+        Assert.Equal("5", FWHelper.ParameterFromString(1, "(5)"));
         Assert.Equal(3, new FWVarType("2.5").GetInt);
         FWVarType word = new FWVarType("apple");
         Assert.False(word.IsNumber);
@@ -52,6 +54,7 @@ public class RulesTests
             new FWSystemVariables(game).SetVar("{half}", 0.5f);
             XmlDocument doc = new XmlDocument();
             doc.LoadXml("<frame seconds=\"0.5\" />");
+            Assert.Equal(0.2f, new FWAnimation(game, SoundAndEffectRulesTests.Xml("<animation name=\"a\"><frame id=\"0\" x=\"0\" y=\"0\" width=\"8\" height=\"8\" seconds=\"0.2\" /></animation>")).AnimationTime);
             Assert.Equal(0.5f, new AnimationFrame(new GcGameType1(game, doc, "x"), doc.DocumentElement).DisplaySeconds);
             Assert.Equal(0.5f, new GCSound(game, "Baby/Sounds/Pop;0.5").Time);
             Assert.Equal(2.5f, new FWVarType("2.5").GetFloat);
@@ -74,7 +77,7 @@ public class RulesTests
 
 public class SoundAndEffectRulesTests
 {
-    static XmlElement Xml(string xml)
+    internal static XmlElement Xml(string xml)
     {
         XmlDocument doc = new XmlDocument();
         doc.LoadXml(xml);
@@ -142,6 +145,52 @@ public class SoundAndEffectRulesTests
         finally { Console.SetOut(console); }
         Assert.Equal(new[] { 1, 0, 1, 0 }, frames);
         Assert.Equal(ticks, cues.ToString().Split('\n').Count(l => l.StartsWith("Cue played: Tick")));
+    }
+
+    [Fact]
+    public void AnEmitterReEmitsItsParticlesAndTurnsThemOnTime()
+    {
+        string installPath = FWSettings.Path;
+        Game game = new Game();
+        new FWSystemVariables(game);
+        new FWTextureStorage(game);
+        FWParticleEmitter emitter = new FWParticleSystem(game).AddEmitter(Xml("<particleEmitter name=\"e\"><script name=\"s\" texture=\"Textures/Mouse.xml\" particleEmitRate=\"100\" particleLife=\"1\" maxParticles=\"5\">"
+            + "<property name=\"rotation\"><event time=\"0.0\" type=\"set\" rotation=\"0\" /><event time=\"0.2\" type=\"fade\" rotation=\"90\" /></property></script></particleEmitter>"));
+        emitter.Enable();
+        emitter.Update(Step(0.1));                                           // all five are born in one frame
+        System.Collections.IList particles = (System.Collections.IList)GamesTests.Field(((System.Collections.IList)GamesTests.Field(emitter, "m_lScripts"))[0], "m_Particles");
+        for (int i = 0; i < 3; i++) emitter.Update(Step(0.1));
+        float turned = ((FWParticle)particles[0]).m_Rotation;
+        for (int i = 0; i < 2; i++) emitter.Update(Step(0.1));
+        Assert.True(turned > 0);
+        Assert.Equal(turned, ((FWParticle)particles[0]).m_Rotation);   // turns until its event's time, then holds
+        emitter.Update(Step(0.5));
+        emitter.Update(Step(0.1));                                           // all die in one frame and are emitted again
+        Assert.True(emitter.Enabled);
+        Assert.Equal(5, particles.Count);
+    }
+
+    [Fact]
+    public void AnimTexturesFromAPlainImageTellVisiblePixelsByAlphaAndDispose()
+    {
+        string file = Path.GetTempFileName();
+        using (System.Drawing.Bitmap b = new System.Drawing.Bitmap(2, 1))
+        {
+            b.SetPixel(0, 0, System.Drawing.Color.FromArgb(100, 255, 255, 255));
+            b.SetPixel(1, 0, System.Drawing.Color.FromArgb(255, 0, 0, 0));
+            b.Save(file, System.Drawing.Imaging.ImageFormat.Png);
+        }
+        FWAnimTexture texture = new FWAnimTexture(new Game(), file);
+        texture.Texture = Microsoft.Xna.Framework.Graphics.Texture2D.FromFile(null, file);
+        Assert.False(texture.IsPointVisible(0, 0, 128));
+        Assert.True(texture.IsPointVisible(1, 0, 128));
+        texture.Dispose();
+    }
+
+    [Fact]
+    public void AFontFileThatCannotBeReadFailsToLoad()
+    {
+        Assert.ThrowsAny<Exception>(() => new CYNORIA.FWText.FWFont(new Game(), "XmlFiles/Missing.xml"));
     }
 
     [Fact]

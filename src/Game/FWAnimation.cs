@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Collections.Generic;
 using System.Xml;
 using Microsoft.Xna.Framework;
@@ -46,7 +47,7 @@ public FWAnimation(Game game, XmlElement e) {
 	
 	m_sName=e.GetAttribute("name");
 	m_Audio=(IFWAudioStorage)game.Services.GetService(typeof(IFWAudioStorage));
-	if (e.HasAttribute("variance")) { m_fVariance=(float)Convert.ToDouble(e.GetAttribute("variance")); }
+	if (e.HasAttribute("variance")) { m_fVariance=(float)Convert.ToDouble(e.GetAttribute("variance"), CultureInfo.InvariantCulture); }
 	
 	XmlNodeList eXmlNodeList=e.SelectNodes("frame");
 	foreach (XmlNode eXmlNode in eXmlNodeList) {
@@ -55,7 +56,7 @@ public FWAnimation(Game game, XmlElement e) {
 
 		frame.m_Rect=FWHelper.RectFromXml(eXmlElem);
 		if (!eXmlElem.HasAttribute("seconds")) { throw new Exception("Missing \"seconds\" attribute from frame."); }
-		frame.m_fSeconds=(float)Convert.ToDouble(eXmlElem.GetAttribute("seconds"));
+		frame.m_fSeconds=(float)Convert.ToDouble(eXmlElem.GetAttribute("seconds"), CultureInfo.InvariantCulture);
 		if (eXmlElem.HasAttribute("loop")) {
 			frame.m_iLoop=Convert.ToInt32(eXmlElem.GetAttribute("loop"));
 			}

@@ -180,6 +180,8 @@ namespace CYNORIA.FWInput
             {
                 if(GameConfig.IsFullScreen || GameConfig.IsLockMouse)
                 {
+                    m_oldMouse.X = m_xOld;      // the cursor was put back in the centre last frame
+                    m_oldMouse.Y = m_yOld;
                     m_MouseX += (int)((m_newMouse.X - m_xOld) * m_fMouseSpeed);
                     m_MouseY += (int)((m_newMouse.Y - m_yOld) * m_fMouseSpeed);
 
@@ -357,8 +359,8 @@ namespace CYNORIA.FWInput
 			Rectangle recTemp;
 			recTemp.X = (int)v1.X;
 			recTemp.Y = (int)v1.Y;
-			recTemp.Width = (int)(v1.X + v2.X);
-			recTemp.Height = (int)(v1.Y + v2.Y);
+			recTemp.Width = (int)v2.X;
+			recTemp.Height = (int)v2.Y;
 
 			return MouseInRect(recTemp);
 		}

@@ -310,7 +310,7 @@ namespace CYNORIA
 
             if (iParameter - 1 == 0)
                 sPOS = sPOS.Substring(sPOS.IndexOf('(') + 1);
-            else if (iParameter - 1 == a.GetUpperBound(0))
+            if (iParameter - 1 == a.GetUpperBound(0))
                 sPOS = sPOS.Substring(0, sPOS.LastIndexOf(')'));
 
             return sPOS;

@@ -59,19 +59,19 @@ namespace CYNORIA.FWGui
                 case FWGuiObjectState.Enabled:
                     {
                         sprites = m_Skin.GetSprites(m_sSkinLabel + "-enabled");
-                        m_SpriteBatch.Draw(m_Skin.Texture, ObjectBounds, sprites[0].Rect, DisabledColor);
+                        m_SpriteBatch.Draw(m_Skin.Texture, ObjectBounds, sprites[0].Rect, EnabledColor);
                     }
                     break;
                 case FWGuiObjectState.Hovering:
                     {
                         sprites = m_Skin.GetSprites(m_sSkinLabel + "-hover");
-                        m_SpriteBatch.Draw(m_Skin.Texture, ObjectBounds, sprites[0].Rect, DisabledColor);
+                        m_SpriteBatch.Draw(m_Skin.Texture, ObjectBounds, sprites[0].Rect, HoverColor);
                     }
                     break;
                 case FWGuiObjectState.HasFocus:
                     {
                         sprites = m_Skin.GetSprites(m_sSkinLabel + "-hover");
-                        m_SpriteBatch.Draw(m_Skin.Texture, ObjectBounds, sprites[0].Rect, DisabledColor);
+                        m_SpriteBatch.Draw(m_Skin.Texture, ObjectBounds, sprites[0].Rect, HoverColor);
                     }
                     break;
             }

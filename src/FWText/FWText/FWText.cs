@@ -110,7 +110,8 @@ namespace CYNORIA.FWText
 				}
 
 				SpriteFont f1 = m_ContentManger.Load<SpriteFont>( font );
-				m_slFonts = new SortedList<string, SpriteFont>( m_slFonts ) { { font, f1 } };	// a new list, as the loader threads add fonts while a frame draws
+				lock ( m_ContentManger )	// one loader thread at a time copies the list, so no font is lost
+					m_slFonts = new SortedList<string, SpriteFont>( m_slFonts ) { { font, f1 } };	// a new list, as the loader threads add fonts while a frame draws
 			}
 			catch ( Exception ex )
 			{

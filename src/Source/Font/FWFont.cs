@@ -87,6 +87,7 @@ namespace CYNORIA.FWText
             catch (Exception ex)
             {
                 FWDebug.Error(ex);
+                throw;
             }
         }
 

@@ -199,7 +199,7 @@ namespace CYNORIA.FWGui
 
                     iEnd = StartPos + iCount + 1;
 
-                    iCount = sText.IndexOf(' ', iEnd) - StartPos;
+                    iCount = (iEnd <= sText.Length ? sText.IndexOf(' ', iEnd) : -1) - StartPos;
 
                     if (iCount < 0)
                     {

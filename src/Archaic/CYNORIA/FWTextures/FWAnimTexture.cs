@@ -151,7 +151,8 @@ namespace CYNORIA.FWTextures
         }
         public void Dispose()
         {
-            ClearAnimationsList();
+            if (m_Animations != null)
+                ClearAnimationsList();
         }
         public void StopSounds(string animation)
         {
@@ -168,7 +169,7 @@ namespace CYNORIA.FWTextures
             long location = x + (y * m_Texture.Width);
             if (location <= bytes.GetUpperBound(0))
             {
-                uint byte_a = bytes[location];
+                uint byte_a = bytes[location] >> 24;
                 if (byte_a >= threshold)
                 {
                     return true;

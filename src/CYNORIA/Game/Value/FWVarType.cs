@@ -127,6 +127,7 @@ namespace CYNORIA
                 // Get the variables value and set it equal to ours because these
                 // are supposed to be variables and not constant
                 Set( m_SysVar.GetVar( value ).GetFloat );
+                m_VarType = VARTYPE.CONSTANT;  // a number, taken from the variable as it is now
             }
             else
             {

@@ -707,6 +707,7 @@ namespace CYNORIA
 					} // if (p.IsAlive)
 					else if (m_ReEmit > 0 && particlesToEmit > 0)
 					{
+						bActive = true;
 						particlesToEmit--;
 						p.Reset();
 						InitParticle(p);

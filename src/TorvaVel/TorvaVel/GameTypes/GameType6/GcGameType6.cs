@@ -323,7 +323,7 @@ namespace TorvaVel
 
                         // adjust mouse position to the scaled height and width
                         m_bHighlight = m_Texture.IsPointVisible((uint)((fwi.MouseX - m_MouseHover.X) * scaleX),
-                            (uint)((fwi.MouseY - m_MouseHover.Y) * scaleY), 0xFFFFFFFF);
+                            (uint)((fwi.MouseY - m_MouseHover.Y) * scaleY), 0xFF);
                     }
                     else
                         m_bHighlight = true;
