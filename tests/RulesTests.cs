@@ -147,14 +147,20 @@ public class SoundAndEffectRulesTests
         Assert.Equal(ticks, cues.ToString().Split('\n').Count(l => l.StartsWith("Cue played: Tick")));
     }
 
-    [Fact]
-    public void AnEmitterReEmitsItsParticlesAndTurnsThemOnTime()
+    /// <summary>A particle system in a game with its variables and textures, as MelroTraGc has it.</summary>
+    static FWParticleSystem Particles()
     {
         string installPath = FWSettings.Path;
         Game game = new Game();
         new FWSystemVariables(game);
         new FWTextureStorage(game);
-        FWParticleEmitter emitter = new FWParticleSystem(game).AddEmitter(Xml("<particleEmitter name=\"e\"><script name=\"s\" texture=\"Textures/Mouse.xml\" particleEmitRate=\"100\" particleLife=\"1\" maxParticles=\"5\">"
+        return new FWParticleSystem(game);
+    }
+
+    [Fact]
+    public void AnEmitterReEmitsItsParticlesAndTurnsThemOnTime()
+    {
+        FWParticleEmitter emitter = Particles().AddEmitter(Xml("<particleEmitter name=\"e\"><script name=\"s\" texture=\"Textures/Mouse.xml\" particleEmitRate=\"100\" particleLife=\"1\" maxParticles=\"5\">"
             + "<property name=\"rotation\"><event time=\"0.0\" type=\"set\" rotation=\"0\" /><event time=\"0.2\" type=\"fade\" rotation=\"90\" /></property></script></particleEmitter>"));
         emitter.Enable();
         emitter.Update(Step(0.1));                                           // all five are born in one frame
@@ -196,11 +202,7 @@ public class SoundAndEffectRulesTests
     [Fact]
     public void AnEmitterStopsAndResetsAtTheEndOfItsLife()
     {
-        string installPath = FWSettings.Path;
-        Game game = new Game();
-        new FWSystemVariables(game);
-        new FWTextureStorage(game);
-        FWParticleSystem particles = new FWParticleSystem(game);
+        FWParticleSystem particles = Particles();
         FWParticleEmitter emitter = particles.AddEmitter(Xml("<particleEmitter name=\"e\" emitterLife=\"0.5\"><script name=\"s\" texture=\"Textures/Mouse.xml\" position=\"(100,100)\" particleEmitRate=\"10\" particleLife=\"5\" maxParticles=\"5\" /></particleEmitter>"));
         particles.EnableEmitter("e");
         emitter.Update(Step(0.3));
