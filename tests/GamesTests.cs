@@ -45,9 +45,9 @@ public class GamesTests
         finally { Console.SetOut(console); }
     }
 
-    static MelroTraGc Current()
+    static GcBaseGame Current()
     {
-        return (MelroTraGc)typeof(GameTorvaVel).GetField("m_CurrentGame", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+        return (GcBaseGame)typeof(GameTorvaVel).GetField("m_CurrentGame", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
     }
 
     internal static IFWGui Gui(GameTorvaVel game) { return (IFWGui)game.Services.GetService(typeof(IFWGui)); }

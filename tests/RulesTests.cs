@@ -86,7 +86,7 @@ public class SoundAndEffectRulesTests
 
     static GameTime Step(double seconds) { return new GameTime { ElapsedGameTime = TimeSpan.FromSeconds(seconds) }; }
 
-    /// <summary>A game with the audio storage and the shipped sound banks, as MelroTraGc loads them; cues are written to the writer.</summary>
+    /// <summary>A game with the audio storage and the shipped sound banks, as GcBaseGame loads them; cues are written to the writer.</summary>
     static FWAudioStorage Audio(Game game, StringWriter cues)
     {
         string installPath = FWSettings.Path;
@@ -147,7 +147,7 @@ public class SoundAndEffectRulesTests
         Assert.Equal(ticks, cues.ToString().Split('\n').Count(l => l.StartsWith("Cue played: Tick")));
     }
 
-    /// <summary>A particle system in a game with its variables and textures, as MelroTraGc has it.</summary>
+    /// <summary>A particle system in a game with its variables and textures, as GcBaseGame has it.</summary>
     static FWParticleSystem Particles()
     {
         string installPath = FWSettings.Path;

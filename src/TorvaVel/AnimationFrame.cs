@@ -136,7 +136,7 @@ namespace TorvaVel
         /// <summary>
         /// Cached parent to help with XScale and YScale.
         /// </summary>
-        protected MelroTraGc Game;
+        protected GcBaseGame Game;
 
         /// <summary>
         /// The Center of the texture.
@@ -362,9 +362,9 @@ namespace TorvaVel
         /// <summary>
         /// Construct the AnimationFrame from Xml.
         /// </summary>
-        /// <param name="g">The parent MelroTraGc.</param>
+        /// <param name="g">The parent GcBaseGame.</param>
         /// <param name="e">The xml element.</param>
-        public AnimationFrame(MelroTraGc g, XmlElement e)
+        public AnimationFrame(GcBaseGame g, XmlElement e)
 		{
             Game = g;
             m_fXScale = g.XScale;

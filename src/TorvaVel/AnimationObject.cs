@@ -48,7 +48,7 @@ namespace TorvaVel
 		protected bool m_bVisible = true;
 
 		protected bool m_bReselected;
-		protected MelroTraGc m_Game;
+		protected GcBaseGame m_Game;
 
 		protected SortedList <int, AnimationFrame> m_slFrames;
 		protected List <StartParticleEmitter> m_lEmitters;
@@ -161,7 +161,7 @@ namespace TorvaVel
 			m_lEmitters.Clear();
 		}
 
-		public AnimationObject(MelroTraGc game, XmlElement xml) : base(game.GetGame) {
+		public AnimationObject(GcBaseGame game, XmlElement xml) : base(game.GetGame) {
 			m_Gui = (IFWGui)base.Game.Services.GetService(typeof(IFWGui));
 			m_Game = game;
 

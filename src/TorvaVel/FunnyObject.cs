@@ -65,7 +65,7 @@ namespace TorvaVel
 		protected float								m_fPopTime = .50f;
 		protected float								m_fScale = 1.0f;
 		
-		protected MelroTraGc							m_Game;
+		protected GcBaseGame							m_Game;
 		
 		protected Microsoft.Xna.Framework.Vector2
 			                                        m_v2Position;
@@ -92,7 +92,7 @@ namespace TorvaVel
 			get { return (int)(m_fwTexture.Height * m_fScale); }
 		}
 		
-		public FunnyObject(MelroTraGc game, System.Xml.XmlElement xml)
+		public FunnyObject(GcBaseGame game, System.Xml.XmlElement xml)
 			: base(game.Game)
 		{
 			m_Game = game;

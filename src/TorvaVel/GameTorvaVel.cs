@@ -36,7 +36,7 @@ namespace TorvaVel
 
 		#region Game Instance/Type
 
-		protected static MelroTraGc m_CurrentGame = null;
+		protected static GcBaseGame m_CurrentGame = null;
 
 		#endregion
 

@@ -15,7 +15,7 @@ using System.Xml;
 
 namespace TorvaVel
 {
-    public class GcGameType1 : MelroTraGc
+    public class GcGameType1 : GcBaseGame
     {
         #region ObjectColor
         protected class ObjectColor
@@ -50,7 +50,7 @@ namespace TorvaVel
         #region Object
         protected class Object
         {
-            public Object(MelroTraGc game, XmlElement e)
+            public Object(GcBaseGame game, XmlElement e)
             {
                 Game = game.GetGame;
                 m_Text = (IFWText)Game.Services.GetService(typeof(IFWText));

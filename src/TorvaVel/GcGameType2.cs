@@ -7,7 +7,7 @@ using Microsoft.Xna.Framework.Graphics;
 
 namespace TorvaVel
 {
-    public class GcGameType2 : MelroTraGc
+    public class GcGameType2 : GcBaseGame
     {
         #region Privates
         protected int m_iMaxColor = 0;
@@ -326,7 +326,7 @@ namespace TorvaVel
             #endregion
 
             #region Public Functions
-            public LetterObj(MelroTraGc game, XmlElement xml)
+            public LetterObj(GcBaseGame game, XmlElement xml)
                 : base(game, xml)
             {
                 if (!xml.HasAttribute("animation"))

@@ -24,7 +24,7 @@ namespace TorvaVel
     ///   Board of random letters in a grid.  Various letters highlight, an when the correct letter is pushed on, 
     ///   any animation in turned off.  Once the animation stops, a sound file should play associated with the letter.
     /// </summary>
-    public class GcGameType2a : MelroTraGc
+    public class GcGameType2a : GcBaseGame
     {
         /// <summary>
         ///   The number of Color slices in the letter.
@@ -186,7 +186,7 @@ namespace TorvaVel
             protected string m_sWord = "";
             #endregion
 
-            public LetterObj(MelroTraGc game, XmlElement xml)
+            public LetterObj(GcBaseGame game, XmlElement xml)
                 : base(game, xml)
             {
                 if (!xml.HasAttribute("animation"))

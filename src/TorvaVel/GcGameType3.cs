@@ -8,7 +8,7 @@ using Microsoft.Xna.Framework.Input;
 
 namespace TorvaVel
 {
-    public class GcGameType3 : MelroTraGc
+    public class GcGameType3 : GcBaseGame
     {
         protected int m_iLineHeight;
         protected int m_iLine;

@@ -1,6 +1,6 @@
 namespace TorvaVel
 {
-	public class GcGameType4 : MelroTraGc
+	public class GcGameType4 : GcBaseGame
 	{
 		protected int							m_iIndex = -1;
 		
@@ -156,7 +156,7 @@ namespace TorvaVel
 			}
 			
 			
-			public Object(MelroTraGc game, System.Xml.XmlElement xml)
+			public Object(GcBaseGame game, System.Xml.XmlElement xml)
 				:base(game, xml)
 			{
 				m_RealObjects = new System.Collections.Generic.List<AnimationObject>();

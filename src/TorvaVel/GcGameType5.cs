@@ -11,7 +11,7 @@ using FWText = CYNORIA.FWText;
 
 namespace TorvaVel
 {
-    public class GcGameType5 : MelroTraGc
+    public class GcGameType5 : GcBaseGame
     {
         private String m_sFont = String.Empty;
 

@@ -12,7 +12,7 @@ using System.Xml;
 
 namespace TorvaVel
 {
-    public class GcGameType6 : MelroTraGc
+    public class GcGameType6 : GcBaseGame
     {
         public enum GC6GameState
         {
@@ -56,7 +56,7 @@ namespace TorvaVel
 
             protected float m_fScale = 1f;
 
-            protected MelroTraGc m_Game;
+            protected GcBaseGame m_Game;
 
             public string Name
             {
@@ -227,7 +227,7 @@ namespace TorvaVel
                 get { return m_sSoundWrong; }
             }
 
-            public GC6Object(MelroTraGc game, XmlElement xml)
+            public GC6Object(GcBaseGame game, XmlElement xml)
                 :
                 base(game.Game)
             {
@@ -432,7 +432,7 @@ namespace TorvaVel
 
             public List<string> m_lUniqueObjects = null;
 
-            public GameLevel(MelroTraGc game, XmlElement xml)
+            public GameLevel(GcBaseGame game, XmlElement xml)
             {
                 m_slObjects = new SortedList<string, GC6Object>();
                 m_lUniqueObjects = new List<string>();

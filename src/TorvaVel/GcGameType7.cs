@@ -13,7 +13,7 @@ using CYNORIA.FWTextures;
 
 namespace TorvaVel
 {
-    public class GcGameType7 : MelroTraGc
+    public class GcGameType7 : GcBaseGame
     {
         protected List<AnimationObject> m_lObjects;
         protected AnimationObject m_aoMaster;

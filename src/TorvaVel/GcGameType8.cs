@@ -9,7 +9,7 @@ using Microsoft.Xna.Framework.Audio;
 
 namespace TorvaVel
 {
-    class GcGameType8 : MelroTraGc
+    class GcGameType8 : GcBaseGame
     {
         public enum GC8GameState
         {
@@ -295,9 +295,9 @@ namespace TorvaVel
             protected bool m_bMouseHover;
             protected Rectangle m_MouseHover;
 
-            protected MelroTraGc m_Game;
+            protected GcBaseGame m_Game;
 
-            public GC8AnswerObject(MelroTraGc game, int value, float scale,
+            public GC8AnswerObject(GcBaseGame game, int value, float scale,
                 Color color, Color highlight,
                 CYNORIA.FWText.FWFont fwFont) : base(game.Game)
             {

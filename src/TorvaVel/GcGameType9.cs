@@ -12,13 +12,13 @@ using FWText = CYNORIA.FWText;
 
 namespace TorvaVel
 {
-    class GcGameType9 : MelroTraGc
+    class GcGameType9 : GcBaseGame
     {
         public enum GC9GameState { NEWGAME, STARTING, STARTLEVEL, READY, GO, PLAYING, ENDTIME, WRONG, CORRECT, ENDGAME, ENDLEVEL };
         protected class GC9SpellObject : AnimationObject
         {
             public GCSound m_Sound;
-            public GC9SpellObject(MelroTraGc game, XmlElement xml)
+            public GC9SpellObject(GcBaseGame game, XmlElement xml)
                 : base(game, xml)
             {
                 m_Sound = new GCSound(game.Game, xml.GetAttribute("sound"));
@@ -55,7 +55,7 @@ namespace TorvaVel
             protected int m_iBasePoints = 1;
             public int BasePoints { get { return m_iBasePoints; } }
 
-            public GC9Level(MelroTraGc game, XmlElement xml)
+            public GC9Level(GcBaseGame game, XmlElement xml)
             {
                 m_slSpellObjects = new SortedList<string, GC9SpellObject>();
 

@@ -15,7 +15,7 @@ using CYNORIA.FWInput;
 
 namespace TorvaVel
 {
-    public class MelroTraGc : DrawableGameComponent
+    public class GcBaseGame : DrawableGameComponent
     {
         #region Members
 
@@ -140,7 +140,7 @@ namespace TorvaVel
 
         #endregion
 
-        public MelroTraGc(Game game, XmlDocument xmlDoc, string sFileName)
+        public GcBaseGame(Game game, XmlDocument xmlDoc, string sFileName)
             : base(game)
         {
             FWDebug.Info("Starting base game.");
