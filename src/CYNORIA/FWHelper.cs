@@ -89,16 +89,14 @@ namespace CYNORIA
             {
                 if (arrayString[x] == "/")
                 {
-                    double num = 0;
-                    num = Convert.ToDouble(arrayString[x - 1], CultureInfo.InvariantCulture) / Convert.ToDouble(arrayString[x + 1], CultureInfo.InvariantCulture);
+                    double num = Convert.ToDouble(arrayString[x - 1], CultureInfo.InvariantCulture) / Convert.ToDouble(arrayString[x + 1], CultureInfo.InvariantCulture);
                     arrayString[x - 1] = num.ToString(CultureInfo.InvariantCulture);
                     arrayString.RemoveRange(x, 2);
                     x--;
                 }
                 else if (arrayString[x] == "*")
                 {
-                    double num = 0;
-                    num = Convert.ToDouble(arrayString[x - 1], CultureInfo.InvariantCulture) * Convert.ToDouble(arrayString[x + 1], CultureInfo.InvariantCulture);
+                    double num = Convert.ToDouble(arrayString[x - 1], CultureInfo.InvariantCulture) * Convert.ToDouble(arrayString[x + 1], CultureInfo.InvariantCulture);
                     arrayString[x - 1] = num.ToString(CultureInfo.InvariantCulture);
                     arrayString.RemoveRange(x, 2);
                     x--;
@@ -111,16 +109,14 @@ namespace CYNORIA
             {
                 if (arrayString[x] == "+")
                 {
-                    double num = 0;
-                    num = Convert.ToDouble(arrayString[x - 1], CultureInfo.InvariantCulture) + Convert.ToDouble(arrayString[x + 1], CultureInfo.InvariantCulture);
+                    double num = Convert.ToDouble(arrayString[x - 1], CultureInfo.InvariantCulture) + Convert.ToDouble(arrayString[x + 1], CultureInfo.InvariantCulture);
                     arrayString[x - 1] = num.ToString(CultureInfo.InvariantCulture);
                     arrayString.RemoveRange(x, 2);
                     x--;
                 }
                 else if (arrayString[x] == "-")
                 {
-                    double num = 0;
-                    num = Convert.ToDouble(arrayString[x - 1], CultureInfo.InvariantCulture) - Convert.ToDouble(arrayString[x + 1], CultureInfo.InvariantCulture);
+                    double num = Convert.ToDouble(arrayString[x - 1], CultureInfo.InvariantCulture) - Convert.ToDouble(arrayString[x + 1], CultureInfo.InvariantCulture);
                     arrayString[x - 1] = num.ToString(CultureInfo.InvariantCulture);
                     arrayString.RemoveRange(x, 2);
                     x--;
@@ -214,7 +210,7 @@ namespace CYNORIA
                 }
             }
 
-            return new Vector4((float)red, (float)green, (float)blue, (float)alpha);
+            return new Vector4(red, green, blue, alpha);
         }
         public static Rectangle RectFromXml(XmlElement e)
         {
@@ -280,7 +276,7 @@ namespace CYNORIA
                 y = (float)System.Convert.ToDouble(e.GetAttribute("y"), CultureInfo.InvariantCulture);
             }
 
-            return new Vector2((float)x, (float)y);
+            return new Vector2(x, y);
         }
         public static Vector2 Vector2FromString(string s)
         {
@@ -295,13 +291,12 @@ namespace CYNORIA
 
             FWVarType v1 = new FWVarType(sx);
             FWVarType v2 = new FWVarType(sy);
-            return new Vector2((float)v1.GetFloat, (float)v2.GetFloat);
+            return new Vector2(v1.GetFloat, v2.GetFloat);
         }
 
         public static string ParameterFromString(int iParameter, string s)
         {
-            string sParen = s;
-            string[] a = sParen.Split(',');
+            string[] a = s.Split(',');
 
             if (iParameter - 1 >= a.Length)
                 return "0";
@@ -326,8 +321,7 @@ namespace CYNORIA
 
         public static float HandleRandomFloat(string s)
         {
-            string[] parameters = new string[4];
-            parameters = s.Split('(', ',', ')');
+            string[] parameters = s.Split('(', ',', ')');
 
             float min = (float)System.Convert.ToDouble(parameters[1], CultureInfo.InvariantCulture);
             float max = (float)System.Convert.ToDouble(parameters[2], CultureInfo.InvariantCulture);

@@ -66,7 +66,7 @@ namespace CYNORIA
             switch (xml.GetAttribute("time"))
             {
                 case "0.0": m_TransType = TransType.SET; m_fFadeTime = 0.0f; break;
-                case "end": m_bEnd = true; break;
+                case T_END: m_bEnd = true; break;
                 default: m_EventTime.Set(xml.GetAttribute("time")); break;
             }
             if(xml.HasAttribute("resetTime"))

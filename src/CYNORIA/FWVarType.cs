@@ -73,7 +73,7 @@ namespace CYNORIA
         {
             m_iValue = value;
             m_byValue = (byte)m_iValue;
-            m_fValue = (float)m_iValue;
+            m_fValue = m_iValue;
 
             m_String = m_iValue.ToString();
         }
@@ -81,8 +81,8 @@ namespace CYNORIA
         public void Set( byte value )
         {
             m_byValue = value;
-            m_iValue = (int)m_byValue;
-            m_fValue = (float)m_iValue;
+            m_iValue = m_byValue;
+            m_fValue = m_iValue;
 
             m_String = m_iValue.ToString();
         }
@@ -95,8 +95,7 @@ namespace CYNORIA
             {
                 m_VarType = VARTYPE.RANDOM;
                 
-                String[] sTemp = new String[4];
-                sTemp = value.Split(new char[] { '(', ',', ')' });
+                String[] sTemp = value.Split(new char[] { '(', ',', ')' });
 
                 FWVarType MinVal = new FWVarType(sTemp[1]);
                 FWVarType MaxVal = new FWVarType(sTemp[2]);

@@ -112,7 +112,7 @@ namespace TorvaVel
 		{
 			if ( m_CurrentGame != null )
 			{
-				( (GameComponent) m_CurrentGame ).Dispose();
+				m_CurrentGame.Dispose();
 				m_ParticleSystem.Unload();
 				Components.Remove( m_CurrentGame );
 
@@ -151,7 +151,7 @@ namespace TorvaVel
 			m_Hooks.EnableHook( null );
 			m_Hooks.SpecialKeysOff();
 
-			String test1 = FWSettings.GetSetting( "String13", "TEST", "123" );
+			FWSettings.GetSetting( "String13", "TEST", "123" );
 
 			FWDebug.Info( "Create Graphics device manager." );
 			m_Graphics = new GraphicsDeviceManager( this );
@@ -570,7 +570,7 @@ namespace TorvaVel
 
 			m_bGameLoading = false;
 
-			( (GameComponent) m_CurrentGame ).Enabled = true;
+			m_CurrentGame.Enabled = true;
 			m_CurrentGame.Visible = true;
 		}
 
@@ -653,7 +653,7 @@ namespace TorvaVel
 
 				FWGuiGameButton but = new FWGuiGameButton( this, "but" + element.GetAttribute( "text" ), win, stage );
 				but.Visible = true;
-				( (GameComponent) but ).Enabled = true;
+				but.Enabled = true;
 				but.XPos = x;
 				but.YPos = y;
 

@@ -155,7 +155,6 @@ namespace TorvaVel
             m_TextureStorage = (IFWTextureStorage)base.Game.Services.GetService(typeof(IFWTextureStorage));
             m_AudioStorage = (IFWAudioStorage)base.Game.Services.GetService(typeof(IFWAudioStorage));
             m_Text = (IFWText)base.Game.Services.GetService(typeof(IFWText));
-            m_Text = (IFWText)base.Game.Services.GetService(typeof(IFWText));
             m_FWInput = (IFWInput)base.Game.Services.GetService(typeof(IFWInput));
             m_Particle = (IFWParticleSystem)base.Game.Services.GetService(typeof(IFWParticleSystem));
             m_SystemVariables = (IFWSystemVariables)base.Game.Services.GetService(typeof(IFWSystemVariables));

@@ -317,7 +317,7 @@ namespace CYNORIA.FWGui
             m_UpdateOrder.AddFirst(name);
 
             //OnLoad
-            if ((int)m_State >= (int)ComponentState.Initialized) { win.Initialize(); }  //If initialised, then initialise the gui object
+            if (m_State >= ComponentState.Initialized) { win.Initialize(); }  //If initialised, then initialise the gui object
             if (m_State == ComponentState.Ready)                 //If ready, load the object
             {
                 win.SpriteBatch = m_SpriteBatch;

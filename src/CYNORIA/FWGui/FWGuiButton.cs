@@ -98,8 +98,7 @@ namespace CYNORIA.FWGui
                 return true;
             }
 
-            bool retval = base.ProcessSetting(name, value);
-            return retval;
+            return base.ProcessSetting(name, value);
         }
 
 
@@ -152,9 +151,7 @@ namespace CYNORIA.FWGui
 
         public override bool ProcessSetting(string name, string value)
         {
-            bool retval = base.ProcessSetting(name, value);
-
-            return retval;
+            return base.ProcessSetting(name, value);
         }
 
         public void Close(FWGuiButton button)

@@ -84,8 +84,7 @@ namespace CYNORIA.FWGui
                 Checked = (value == "0") ? false : true;
                 return true;
             }
-            bool sucess = base.ProcessSetting(name, value);
-            return sucess;
+            return base.ProcessSetting(name, value);
         }
 
         public override void UpdateObject(GameTime gameTime, ref FWInputHandleState bMouse, ref FWInputHandleState bKeyboard)

@@ -116,7 +116,7 @@ namespace CYNORIA.FWGui
                 m_Value = MathHelper.Clamp(value - rem, m_fMin, m_fMax);
                 m_fValue = (m_Value - m_fMin) / (m_fMax - m_fMin);
                 UpdateSliderPosition();
-                if (Changed != null) Changed((float)Value);
+                if (Changed != null) Changed(Value);
             }
         }
         public _Changed Changed;
@@ -222,7 +222,7 @@ namespace CYNORIA.FWGui
                 if (m_bChanged)
                 {
                     m_bChanged = false;
-                    if (Changed != null) Changed((float)Value);
+                    if (Changed != null) Changed(Value);
                 }
             }
         }
@@ -239,8 +239,7 @@ namespace CYNORIA.FWGui
             else if (name == "min") { m_fMin = (float)Convert.ToDouble(value, CultureInfo.InvariantCulture); return true; }
             else if (name == "max") { m_fMax = (float)Convert.ToDouble(value, CultureInfo.InvariantCulture); return true; }
             else if (name == "format") { m_sFormat = value; return true; }
-            bool bReturn = base.ProcessSetting(name, value);
-            return bReturn;
+            return base.ProcessSetting(name, value);
         }
     }
     public class FWGuiGameButton : FWGuiButton
@@ -264,8 +263,7 @@ namespace CYNORIA.FWGui
         public override bool ProcessSetting(string name, string value)
         {
             if (name == "stage") { m_sSkinLabel = "/gameButton" + value; return true; }
-            bool bReturn = base.ProcessSetting(name, value);
-            return bReturn;
+            return base.ProcessSetting(name, value);
         }
         #endregion
     }

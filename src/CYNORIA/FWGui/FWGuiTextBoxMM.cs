@@ -175,8 +175,7 @@ namespace CYNORIA.FWGui
                 return true;
             }
 
-            bool retval = base.ProcessSetting(name, value);
-            return retval;
+            return base.ProcessSetting(name, value);
         }
 
         protected void CreateTextLines( string sText )

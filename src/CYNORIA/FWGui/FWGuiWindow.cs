@@ -89,8 +89,6 @@ namespace CYNORIA.FWGui
 				foreach (XmlNode node in nlSettings)
 				{
 					XmlElement e			= (XmlElement)node;
-					string name				= e.GetAttribute("name");
-
 					ProcessSetting(e.GetAttribute("name"), e.InnerText);
 				}
 

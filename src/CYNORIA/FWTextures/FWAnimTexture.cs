@@ -109,8 +109,7 @@ namespace CYNORIA.FWTextures
                 catch (Exception e)
                 {
                     FWDebug.Error("Failed to load xml [" + name + "].", e);
-                    Exception e2 = new Exception("Failed to load xml [" + name + "].", e);
-                    throw e2;
+                    throw new Exception("Failed to load xml [" + name + "].", e);
                 }
                 XmlElement texture = doc.DocumentElement;
 

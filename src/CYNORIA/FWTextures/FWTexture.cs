@@ -133,7 +133,7 @@ namespace CYNORIA.FWTextures
             {
                 m_Animation = m_Texture.GetAnimation(m_Texture.StartAnimation, ref m_fSeconds, ref m_iFrame);
             }
-            m_Center = new Vector2((float)Width / 2f, (float)Height / 2f);
+            m_Center = new Vector2(Width / 2f, Height / 2f);
             base.Game.Components.Add(this);
         }
         public FWTexture(Game game, string file)
@@ -151,7 +151,7 @@ namespace CYNORIA.FWTextures
             {
                 m_Animation = m_Texture.GetAnimation(m_Texture.StartAnimation, ref m_fSeconds, ref m_iFrame);
             }
-            m_Center = new Vector2((float)Width / 2f, (float)Height / 2f);
+            m_Center = new Vector2(Width / 2f, Height / 2f);
             base.Game.Components.Add(this);
         }
         #endregion
