@@ -108,7 +108,6 @@ namespace TorvaVel
                         m_iAnimationRunning = 0;
                         m_fDelayTime = m_slLetters[m_sCurrentLetter].AnimationTime;
                         m_fAnimationStart += m_slLetters[m_sCurrentLetter].LetterAnimationStart;
-                        Rectangle pos = m_slLetters[m_sCurrentLetter].FinalPosition;
                     }
                     else
                     {
@@ -242,11 +241,11 @@ namespace TorvaVel
             if(xe != null)
             {
                 CYNORIA.FWVarType v = new CYNORIA.FWVarType(xe.GetAttribute("y"));
-                m_v2Text = new Vector2((float)(m_ScreenWidth/2), v.GetFloat);
+                m_v2Text = new Vector2(m_ScreenWidth/2, v.GetFloat);
             }
             else
             {
-                m_v2Text = new Vector2((float)(m_ScreenWidth/2), (float)(m_ScreenHeight/2));
+                m_v2Text = new Vector2(m_ScreenWidth/2, m_ScreenHeight/2);
             }
 
             float fReload = 1.0f;

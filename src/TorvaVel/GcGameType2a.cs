@@ -327,8 +327,6 @@ namespace TorvaVel
 
                                 m_fDelayTime = m_slLetters[m_sCurrentLetter].AnimationTime;
                                 m_fAnimationStart += m_slLetters[m_sCurrentLetter].LetterAnimationStart;
-
-                                Rectangle FinalPosition = m_slLetters[m_sCurrentLetter].FinalPosition; 
                             }
                         }
                     }
@@ -451,11 +449,11 @@ namespace TorvaVel
             if (xmlTextArea != null)
             {
                 FWVarType value = new FWVarType(xmlTextArea.GetAttribute("y"));
-                m_v2Text = new Vector2((int)(m_ScreenWidth / 2), value.GetFloat);
+                m_v2Text = new Vector2(m_ScreenWidth / 2, value.GetFloat);
             }
             else
             {
-                m_v2Text = new Vector2((int)(m_ScreenWidth / 2), (int)(m_ScreenHeight / 2));
+                m_v2Text = new Vector2(m_ScreenWidth / 2, m_ScreenHeight / 2);
             }
             float fReloadTime = 1;
 

@@ -92,7 +92,7 @@ namespace TorvaVel
                                 if ((m_iLine + tObject.Height) > m_ScreenHeight)
                                 {
                                     m_iLine = 0;
-                                    ClearObjectsList(); ;
+                                    ClearObjectsList();
                                 }
                                 tObject.TargetPosition = new Vector2(m_iColumn, m_iLine);
                                 tObject.Position = new Vector2(m_FWInput.MouseX, m_FWInput.MouseY);
@@ -115,7 +115,7 @@ namespace TorvaVel
                                 if ((m_iLine + m_fwFont.LineHeight) > m_ScreenHeight)
                                 {
                                     m_iLine = 0;
-                                    ClearObjectsList(); ;
+                                    ClearObjectsList();
                                 }
                                 TypeObject tObject = new TypeObject(Game, kObject, new Vector2(m_iColumn + (fwidth / 2), m_iLine + (m_fwFont.LineHeight * m_fFontScale / 2)), new Vector2(m_FWInput.MouseX, m_FWInput.MouseY));
                                 m_lObjects.Add(tObject);
@@ -344,8 +344,7 @@ namespace TorvaVel
             {
                 if (!xml.HasAttribute("key"))
                 {
-                    Exception exception = new Exception("Missing \"key\" attribute from " + xml.Name + ".");
-                    throw exception;
+                    throw new Exception("Missing \"key\" attribute from " + xml.Name + ".");
                 }
 
                 m_sName = xml.GetAttribute("key");

@@ -47,7 +47,7 @@ namespace TorvaVel
 
         protected override void LoadContent()
         {
-            m_rectText = new Rectangle(0, 0, m_ScreenWidth, 0x64);
+            m_rectText = new Rectangle(0, 0, m_ScreenWidth, 100);
             base.LoadContent();
         }
 

@@ -766,7 +766,7 @@ namespace TorvaVel
         protected void GetDistribution(int maxW, int maxH, out int col, out int row)
         {
             int iMaxCol = (m_ScreenWidth - MARGIN) / maxW;
-            int iMaxRow = (m_ScreenHeight - MARGIN - 64) / maxH;
+            int iMaxRow = (m_ScreenHeight - MARGIN - MARGIN) / maxH;
             int iMaxCells = iMaxCol * iMaxRow;
 
             FWDebug.Info("MAX: Col: " + iMaxCol + " Row: " + iMaxRow + " Objects: " + m_lTempObjects.Count );
@@ -798,14 +798,14 @@ namespace TorvaVel
                 }
 
                 int iRemainder = 0;
-                int iResult = (int)Math.DivRem(m_lTempObjects.Count, expandColumn, out iRemainder);
+                int iResult = Math.DivRem(m_lTempObjects.Count, expandColumn, out iRemainder);
 
                 if (iRemainder > 0)
                     iResult++;
 
                 row = iResult;
 
-                iResult = (int)Math.DivRem(m_lTempObjects.Count, row, out iRemainder);
+                iResult = Math.DivRem(m_lTempObjects.Count, row, out iRemainder);
 
                 if (iRemainder > 0)
                     iResult++;
@@ -891,7 +891,7 @@ namespace TorvaVel
             if (m_lTempObjects.Count == iRows)
             {
                 xOffSet = (m_ScreenWidth - ((iRows * maxW) + MARGIN)) / 2f;
-                float yOffSet = MARGIN + ((m_ScreenHeight - MARGIN - 64) / 2f);
+                float yOffSet = MARGIN + ((m_ScreenHeight - MARGIN - MARGIN) / 2f);
 
                 int index = 0;
                 foreach (GC6Object go in m_lTempObjects)
@@ -905,7 +905,7 @@ namespace TorvaVel
             else if (Math.IEEERemainder(m_lTempObjects.Count, 2) == 0)
             {
                 xOffSet = (m_ScreenWidth - ((iRows * maxW) + MARGIN)) / 2f;
-                float yOffSet = (m_ScreenHeight - ((iCols * maxH) + MARGIN + 64)) / 2f;
+                float yOffSet = (m_ScreenHeight - ((iCols * maxH) + MARGIN + MARGIN)) / 2f;
 
                 int iCol = 0;
                 int iRow = 0;
@@ -931,7 +931,7 @@ namespace TorvaVel
             {
                 xOffSet = (m_ScreenWidth - ((iRows * maxW) + MARGIN)) / 2f;
                 float xOffSet2 = (m_ScreenWidth - (((m_lTempObjects.Count - ((iCols - 1) * iRows)) * maxW) + MARGIN)) / 2f;
-                float yOffSet = (m_ScreenHeight - ((iCols * maxH) + MARGIN + 64)) / 2f;
+                float yOffSet = (m_ScreenHeight - ((iCols * maxH) + MARGIN + MARGIN)) / 2f;
 
 
                 int iCol = 0;
@@ -1023,7 +1023,6 @@ namespace TorvaVel
 
             if (m_sText != "")
             {
-                float v2M = m_fwFont.MeasureText(m_sText, 1f);
                 m_v2TextPosition.X = (m_ScreenWidth / 2f);
                 m_v2TextPosition.Y = (m_ScreenHeight / 2f);
             }
@@ -1264,7 +1263,7 @@ namespace TorvaVel
                                     }
                                     else
                                     {
-                                        int iFinalScore = (int)m_fDifficulty * (int)m_GameLevel.MoveNextLevelIn;
+                                        int iFinalScore = (int)m_fDifficulty * m_GameLevel.MoveNextLevelIn;
 
                                         SetGameState(GC6GameState.ENDLEVEL, m_fDifficulty.ToString( "0" ) + " * "
                                             + m_GameLevel.MoveNextLevelIn.ToString() + " = " + iFinalScore.ToString() + " Points!",

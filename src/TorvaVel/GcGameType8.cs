@@ -84,8 +84,7 @@ namespace TorvaVel
                 {
                     if (!xml.HasAttribute("level"))
                     {
-                        Exception ex = new Exception("Missing \"level\" attribute.");
-                        throw ex;
+                        throw new Exception("Missing \"level\" attribute.");
                     }
                     else
                     {
@@ -94,8 +93,7 @@ namespace TorvaVel
                     }
                     if (!xml.HasAttribute("objects"))
                     {
-                        Exception ex = new Exception("Missing \"objects\" attribute.");
-                        throw ex;
+                        throw new Exception("Missing \"objects\" attribute.");
                     }
                     else
                         m_iObjectCount = Convert.ToInt32(xml.GetAttribute("objects"));
@@ -128,8 +126,7 @@ namespace TorvaVel
                 catch (Exception e)
                 {
                     CYNORIA.FWDebug.Error(e);
-                    Exception ex = new Exception("Failed to load the GC8GameLevel.", e);
-                    throw ex;
+                    throw new Exception("Failed to load the GC8GameLevel.", e);
                 }
             }
 
@@ -283,13 +280,13 @@ namespace TorvaVel
             public int Width { get { return m_Width; } }
 
             public int WidthTransform { get { return (int)(m_Width * m_Game.XScale); } }
-            public float HalfWidthTransform { get { return ((float)m_Width / 2.0f) * m_Game.XScale; } }
+            public float HalfWidthTransform { get { return (m_Width / 2.0f) * m_Game.XScale; } }
 
             protected int m_Height;
             public int Height { get { return m_Height; } }
 
             public int HeightTransform { get { return (int)(m_Height * m_Game.YScale); } }
-            public float HalfHeightTransform { get { return ((float)m_Height / 2.0f) * m_Game.YScale; } }
+            public float HalfHeightTransform { get { return (m_Height / 2.0f) * m_Game.YScale; } }
 
             protected CYNORIA.FWInput.IFWInput m_Input;
             protected bool m_bMouseHover;
@@ -343,8 +340,8 @@ namespace TorvaVel
                 m_MouseHover.X = (int)(v2Transform.X - HalfWidthTransform);
                 m_MouseHover.Y = (int)(v2Transform.Y - HalfHeightTransform);
 
-                m_MouseHover.Width = (int)WidthTransform;
-                m_MouseHover.Height = (int)HeightTransform;
+                m_MouseHover.Width = WidthTransform;
+                m_MouseHover.Height = HeightTransform;
 
                 if (m_Input.MouseInRect(m_MouseHover))
                 {
@@ -965,7 +962,7 @@ namespace TorvaVel
                         if (m_BackgroundSprite == null)
                             m_BackgroundSprite = new SpriteBatch(Game.GraphicsDevice);
 
-                        m_fBackgroundTrans = 2.0f;
+                        m_fBackgroundTrans = STARTINGLEVELTIME;
                     }
 
                     break;
@@ -1219,9 +1216,9 @@ namespace TorvaVel
                 m_fBackgroundTrans -= (float)gameTime.ElapsedGameTime.TotalSeconds;
                 if (m_fBackgroundTrans < 0.0f)
                     m_fBackgroundTrans = 0.0f;
-                byte iVal2 = (byte)(255.0f * (m_fBackgroundTrans / 2.0f));
-                m_cTransition2 = new Color((byte)255, (byte)255, (byte)255, iVal2);
-                m_cTransition1 = new Color((byte)255, (byte)255, (byte)255, (byte)(255 - iVal2));
+                byte iVal2 = (byte)(255.0f * (m_fBackgroundTrans / STARTINGLEVELTIME));
+                m_cTransition2 = new Color(255, 255, 255, iVal2);
+                m_cTransition1 = new Color(255, 255, 255, (byte)(255 - iVal2));
             }
             #endregion
             #region Update Indicator
@@ -1441,8 +1438,7 @@ namespace TorvaVel
             }
             else
             {
-                Exception ex = new Exception("Missing <countItems> from game.");
-                throw ex;
+                throw new Exception("Missing <countItems> from game.");
             }
 
             #endregion

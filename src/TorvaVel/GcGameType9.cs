@@ -395,7 +395,7 @@ namespace TorvaVel
                             {
                                 m_BackgroundSprite = new SpriteBatch(base.Game.GraphicsDevice);
                             }
-                             m_fBackgroundTrans = 2.0f;
+                             m_fBackgroundTrans = STARTINGLEVELTIME;
                         }
                    }
                     break;
@@ -585,7 +585,7 @@ namespace TorvaVel
                 {
                     m_fBackgroundTrans = 0;
                 }
-                byte bGrad = (byte)(255 * (m_fBackgroundTrans / 2.0f));
+                byte bGrad = (byte)(255 * (m_fBackgroundTrans / STARTINGLEVELTIME));
                 m_cTransition2 = new Color(255, 255, 255, bGrad);
                 m_cTransition1 = new Color(255, 255, 255, (byte)(255 - bGrad));
             }
