@@ -36,6 +36,8 @@ public class GameTests
         File.WriteAllText("Games/zzB.xml", "<game type=\"1\" text=\"zz Beta\" stage=\"2\" />");
         File.WriteAllText("Games/zzA.xml", "<game type=\"1\" text=\"zz Alpha\" stage=\"2\" />");
         File.WriteAllText("Games/zzBad.xml", "<game type=\"1\" stage=\"2\" />");
+        File.WriteAllText("Games/zzA2.xml", "<game type=\"1\" text=\"zz Alpha\" stage=\"2\" />");   // the same stage and text
+        File.WriteAllText("Games/zzOdd.xml", "<game type=\"10\" text=\"zz Odd\" stage=\"2\" />");
         try
         {
             Play(game =>
@@ -44,14 +46,20 @@ public class GameTests
                 Assert.Equal(GameConfig.Windowed.Height, game.GraphicsDevice.Viewport.Height);
                 FWGuiWindow win = (FWGuiWindow)Gui(game).GetObject("WinSelectGameType");
                 string[] labels = win.GetChildren().OfType<FWGuiButton>().OrderBy(b => b.XPos * 10000 + b.YPos).Select(b => b.Label).ToArray();
-                Assert.Equal(new[] { "zz Alpha", "zz Beta" }, labels.Where(l => l.StartsWith("zz")).ToArray());
-                Assert.Equal(Directory.GetFiles("Games", "*.xml").Length - 1, labels.Length);
+                Assert.Equal(new[] { "zz Alpha", "zz Beta", "zz Odd" }, labels.Where(l => l.StartsWith("zz")).ToArray());
+                Assert.Equal(Directory.GetFiles("Games", "*.xml").Length - 2, labels.Length);
                 Assert.True(Gui(game).GetObject("WinLegend").Visible);
 
                 Click(740, 580);
                 Assert.False(win.Visible || Gui(game).GetObject("WinLegend").Visible);
                 Click(740, 580);
                 Assert.True(win.Visible && Gui(game).GetObject("WinLegend").Visible);
+
+                FWGuiButton odd = win.GetChildren().OfType<FWGuiButton>().Single(b => b.Label == "zz Odd");   // a game of no known type
+                Click(odd.XPos + odd.Width / 2, odd.YPos + odd.Height / 2);
+                Xdo.Until(() => !(bool)GamesTests.Field(game, "m_bGameLoading"));
+                Click(740, 580);
+                Xdo.Until(() => win.Visible);
             });
         }
         finally

@@ -38,6 +38,7 @@ public class GamesTests
                 Xdo.Drive(game.Run, () =>
                 {
                     Xdo.Until(() => Gui(game) != null && (file == null || Current() != null && Current().Enabled));
+                    Xdo.Send(Title, "windowmove %1 0 0");                  // each new form opens further down the screen
                     Thread.Sleep(100);
                     script(game);
                 });
@@ -138,6 +139,16 @@ public class GamesTests
             ClickOn(win.GetChildren().OfType<FWGuiButton>().First(b => b.Label == "ABC"));
             Xdo.Until(() => Current() is GcGameType2);
             Assert.Null(particles.GetEmitter("MouseEmitter"));
+
+            System.Collections.IList components = (System.Collections.IList)Field(game.Components, "m_List");
+            foreach (string next in new[] { "Find the Letter", "ABC" })                 // each game leaves none of its animations behind
+            {
+                ClickOn(games);
+                Xdo.Until(() => win.Visible);
+                ClickOn(win.GetChildren().OfType<FWGuiButton>().First(b => b.Label == next));
+                Xdo.Until(() => Current() != null && Current().Enabled && (string)Field(Current(), "m_sGameName") == next);
+                lock (components) Assert.All(components.OfType<AnimationObject>(), a => Assert.Same(Current(), Field(a, "m_Game")));
+            }
         });
         Assert.Equal("Games/ABC.xml", GameConfig.LastGame);
 
@@ -175,6 +186,10 @@ public class GamesTests
             FWGuiWindow desc = (FWGuiWindow)Gui(game).GetObject("WinDescription");
             Xdo.Until(() => desc.Visible);
             Assert.Equal(0.8f, GameConfig.MouseSpeed);                 // the slider lands on its step
+            int x = desc.XPos;
+            Xdo.Send(Title, "mousemove --window %1 " + (x + desc.Width - 20) + " " + (desc.YPos + 8) + " sleep 0.2 mousedown 1 sleep 0.2 mousemove_relative -- -250 0 sleep 0.2 mouseup 1");
+            Assert.InRange(desc.XPos, -desc.Width, -1);                    // dragged past the left edge, where it stays
+            System.Windows.Forms.Application.OpenForms[0].Invoke(new Action(() => desc.XPos = x));
             FWGuiObject text = desc.GetObject("DescriptionText");
             Assert.Equal("Press any key or click to see the next shape. A right click makes sparkles.<Press Any Key to Close>", text.GetType().GetProperty("Text").GetValue(text));
             Assert.False(desc.GetObject("Options").Visible);
@@ -189,6 +204,11 @@ public class GamesTests
 
             System.Windows.Forms.Application.OpenForms[0].Invoke(new Action(() => ((WinGameDescription)desc).SetDescription("A")));   // a one-letter line
             Assert.Equal("A<Press Any Key to Close>", text.GetType().GetProperty("Text").GetValue(text));
+            string word = new string('W', 120);                             // wider than the box
+            System.Windows.Forms.Application.OpenForms[0].Invoke(new Action(() => ((WinGameDescription)desc).SetDescription("A " + word + " B")));
+            Assert.Equal("A " + word + " B <Press Any Key to Close>", string.Join(" ", ((System.Collections.IEnumerable)Field(text, "m_lStrings")).Cast<object>().Select(l => Field(l, "m_sText"))));
+            Assert.Null(Gui(game).GetObject("NoWindow/Text"));
+            Assert.Null(desc.GetObject("NoChild/Text"));
             Key("a");
             Assert.False(desc.Visible);
             Key("ctrl+F1");
@@ -297,6 +317,20 @@ public class GamesTests
             Click(700, 100);
             Assert.Equal(new[] { "A", "Apple", "B", "Ball", "C", "Cat", "Hooray", "A" }, Cues());
         });
+
+        File.WriteAllText("Games/zzNoWord.xml", File.ReadAllText("Games/ABC.xml").Replace(" word=\"Apple\"", "").Replace("text=\"ABC\"", "text=\"zz No Word\""));
+        try
+        {
+            Play("Games/zzNoWord.xml", game =>
+            {
+                CloseDescription(game);
+                Click(700, 100);
+                Thread.Sleep(2000);                                   // the word-less letter's animation is drawn
+                Click(700, 100);
+                Wait(() => Cues().Contains("Ball"));
+            });
+        }
+        finally { File.Delete("Games/zzNoWord.xml"); }
     }
 
     [Fact]
@@ -371,6 +405,18 @@ public class GamesTests
             });
         }
         finally { File.Delete("Games/zzTall.xml"); }
+
+        File.WriteAllText("Games/zzBig.xml", File.ReadAllText("Games/TypingBoard.xml").Replace("Typing Board", "zz Big").Replace("spacing=\"4\"", "spacing=\"700\"").Replace("FontBasic.xml\" scale=\"1\"", "FontBasic.xml\" scale=\"4\""));
+        try
+        {
+            Play("Games/zzBig.xml", game =>
+            {
+                CloseDescription(game);
+                Key("a a a a a");                                       // rows of 128 at 0, 128, 256 and 384; the fifth would end below the screen
+                Assert.Equal(0, Field(Current(), "m_iLine"));
+            });
+        }
+        finally { File.Delete("Games/zzBig.xml"); }
     }
 
     [Fact]
@@ -467,6 +513,28 @@ public class GamesTests
             Wait(() => Cues().SkipWhile(c => c != "Level2").Contains("NowYou"));
             Assert.Equal(new[] { "Number1", "Number2", "Number3", "Number4", "Number5", "NowYou" }, Cues().SkipWhile(c => c != "Level2").Skip(3).Take(6));
         });
+
+        File.WriteAllText("Games/zzHowMany.xml", File.ReadAllText("Games/HowMany.xml").Replace("How Many", "zz How Many").Replace("Sounds/HowMany", "Sounds/HowMany;2")
+            .Replace("objects=\"3\" moveNextLevelIn=\"2\"", "objects=\"3\" moveNextLevelIn=\"1\"").Replace("objects=\"5\" moveNextLevelIn=\"2\" lives=\"2\"", "objects=\"5\" moveNextLevelIn=\"2\" lives=\"1\""));
+        try
+        {
+            Play("Games/zzHowMany.xml", game =>
+            {
+                CloseDescription(game);
+                Wait(() => State() == "GO");
+                int count = ((System.Collections.Generic.List<int>)Field(Current(), "m_lObjectCounts"))[0];
+                Microsoft.Xna.Framework.Rectangle at = (Microsoft.Xna.Framework.Rectangle)Field(((System.Collections.IDictionary)Field(Current(), "m_slAnswerObjects"))[count], "m_MouseHover");
+                Click(at.X + at.Width / 2, at.Y + at.Height / 2);           // before the question is open
+                Wait(() => State() == "PLAYING");
+                Assert.DoesNotContain("Correct", Cues());
+                object life = ((System.Collections.IList)Field(Current(), "m_lLivesIndicators"))[1];
+                Key(count.ToString());
+                Wait(() => ((System.Collections.IList)Field(Current(), "m_lLivesIndicators")).Count == 1);   // the next level has one life
+                System.Collections.IList components = (System.Collections.IList)Field(game.Components, "m_List");
+                lock (components) Assert.DoesNotContain(Field(life, "m_tEmpty"), components.Cast<object>());
+            });
+        }
+        finally { File.Delete("Games/zzHowMany.xml"); }
     }
 
     [Fact]
@@ -486,6 +554,28 @@ public class GamesTests
             Wait(() => Stats().Score == 10);
             Assert.Equal(new[] { word.Substring(0, 1), "Q" }.Concat(word.Select(c => c.ToString())), Cues().Where(c => c.Length == 1));
         });
+
+        string spelling = File.ReadAllText("Games/Spelling.xml").Replace("\"Spelling\"", "\"zz Two Levels\"");
+        string level = spelling.Substring(spelling.IndexOf("  <level"), spelling.IndexOf("</level>") + 8 - spelling.IndexOf("  <level"));
+        File.WriteAllText("Games/zzTwoLevels.xml", spelling.Replace(level, level.Replace("moveNextLevelIn=\"2\"", "moveNextLevelIn=\"1\"") + level.Replace("level=\"1\" lives=\"2\"", "level=\"2\" lives=\"1\"")));
+        try
+        {
+            Play("Games/zzTwoLevels.xml", game =>
+            {
+                CloseDescription(game);
+                Wait(() => State() == "PLAYING");
+                string word = ((string)Field(Field(Current(), "m_SpellObject"), "m_sText")).ToLower();
+                Xdo.Send(Title, "key --delay 200 " + string.Join(" ", word.Substring(0, word.Length - 1).ToCharArray()) + " keydown q keydown x sleep 0.2 keyup q keyup x");   // two wrong letters at once
+                Wait(() => Cues().Contains("TryAgain"));
+                Wait(() => State() == "PLAYING");
+                object life = ((System.Collections.IList)Field(Current(), "m_lLivesIndicators"))[1];
+                Key(string.Join(" ", word.ToCharArray()));
+                Wait(() => ((System.Collections.IList)Field(Current(), "m_lLivesIndicators")).Count == 1);   // the next level has one life
+                System.Collections.IList components = (System.Collections.IList)Field(game.Components, "m_List");
+                lock (components) Assert.DoesNotContain(Field(life, "m_tEmpty"), components.Cast<object>());
+            });
+        }
+        finally { File.Delete("Games/zzTwoLevels.xml"); }
     }
 
     #endregion
@@ -572,7 +662,9 @@ public class GamesTests
         stats.AddToTest(1, 0);
         stats.Score = 30;
         stats.CreateNewPlayRecord();                                         // a play without points is not kept
+        stats.AddGroup("H");                                                 // adding a group keeps the chosen one
         stats.Dispose();
+        Assert.StartsWith("Last Game", File.ReadAllText(GameConfig.MyGamesDir + "/" + name + " StatsFile.txt"));
         StatsKeeper unused = new StatsKeeper(new Microsoft.Xna.Framework.Game(), name + "Unused");
         unused.Initialize();
         unused.Dispose();                                                    // closed before any group was chosen

@@ -28,6 +28,8 @@ public class RulesTests
         Assert.Equal(-6, FWHelper.AlgebraValue("2*-3"));
         Assert.Equal(200, FWHelper.AlgebraValue("{screenWidth}*0.5/2"));
         Assert.Equal(6, FWHelper.AlgebraValue("RND(5,5)+1"));
+        Assert.Equal(0.00002, FWHelper.AlgebraValue("(1/100000)*2"), 10);     // a small bracket is written back without an exponent
+        Assert.Contains(Enumerable.Range(0, 5).Select(i => FWHelper.AlgebraValue("RND(0,1000)-RND(0,1000)")), v => v != 0);   // each term draws its own value
     }
 
     [Fact]
@@ -72,6 +74,38 @@ public class RulesTests
             rnd.ReCalculate();
             Assert.InRange(rnd.GetFloat, 2f, 8f);
         }
+        Assert.Contains(Enumerable.Range(0, 50).Select(i => FWHelper.IntRandom(-5, 5)), v => v < 0);
+    }
+
+    [Fact]
+    public void AFrameOfNoSecondsStandsAtItsTarget()
+    {
+        Game game = new Game();
+        new FWSystemVariables(game).SetVar("{screenWidth}", 800);
+        XmlDocument doc = new XmlDocument();
+        doc.LoadXml("<frame seconds=\"0\"><startPosition x=\"0\" y=\"0\" width=\"10\" height=\"10\" /><targetPosition x=\"100\" y=\"50\" width=\"10\" height=\"10\" /></frame>");
+        AnimationFrame frame = new AnimationFrame(new GcGameType1(game, doc, "x"), doc.DocumentElement);
+        frame.Update(new GameTime { ElapsedGameTime = TimeSpan.FromSeconds(0.1) });
+        Assert.Equal(new Rectangle(100, 50, 10, 10), frame.Position);
+    }
+
+    [Fact]
+    public void AnIndicatorBouncesWithoutAJumpAndItsPointsFadeOverTheLastSecond()
+    {
+        string installPath = FWSettings.Path;
+        Game game = new Game();
+        new FWSystemVariables(game);
+        FWTextureStorage textures = new FWTextureStorage(game);
+        typeof(FWTextureStorage).GetMethod("LoadContent", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).Invoke(textures, null);   // as the game's graphics load
+        GCAnswerIndicator indicator = new GCAnswerIndicator(game, SoundAndEffectRulesTests.Xml("<answerIndicator emptyImg=\"Textures/Shape\" startPos=\"(40,570)\" />"), 0);
+        float bounce = (float)GamesTests.Field(indicator, "m_fBounce");
+        indicator.Update(new GameTime { ElapsedGameTime = TimeSpan.FromSeconds(60) });      // the bounce angle passes 360
+        Assert.Equal(570 + 2 * Math.Sin(bounce + 360f), ((Vector2)GamesTests.Field(indicator, "m_v2ActualPos")).Y, 2);
+
+        indicator.ShowPoints(null, Vector2.Zero, 1, Microsoft.Xna.Framework.Graphics.Color.White, "10");
+        indicator.Update(new GameTime { ElapsedGameTime = TimeSpan.FromSeconds(2.5) });
+        indicator.Update(new GameTime { ElapsedGameTime = TimeSpan.FromSeconds(0.25) });
+        Assert.InRange(((Microsoft.Xna.Framework.Graphics.Color)GamesTests.Field(indicator, "m_cPointsColor")).A, 60, 66);   // a quarter of the last second left
     }
 }
 
@@ -119,7 +153,7 @@ public class SoundAndEffectRulesTests
 
     [Theory]
     [InlineData(FWTextureSounds.REPEAT, 3)]
-    [InlineData(FWTextureSounds.MUTE, 1)]
+    [InlineData(FWTextureSounds.MUTE, 0)]
     public void AnimationFramesLoopAndPlayTheirSounds(FWTextureSounds sounds, int ticks)
     {
         TextWriter console = Console.Out;
@@ -210,5 +244,51 @@ public class SoundAndEffectRulesTests
         emitter.Update(Step(0.3));
         Assert.False(emitter.Enabled);
         Assert.Equal(0f, emitter.EmitterAge);
+    }
+
+    [Fact]
+    public void ASizeEventChangesOnlyTheSidesItNamesAndANameIsTakenOnce()
+    {
+        FWParticleSystem particles = Particles();
+        XmlElement xml = Xml("<particleEmitter name=\"e\"><script name=\"s\" texture=\"Textures/Mouse.xml\" particleEmitRate=\"100\" particleLife=\"5\" maxParticles=\"1\">"
+            + "<property name=\"size\"><event time=\"0.0\" type=\"set\" size=\"10\" /><event time=\"0.2\" type=\"set\" sizeX=\"30\" /><event time=\"0.4\" type=\"fade\" sizeY=\"20\" /></property></script></particleEmitter>");
+        FWParticleEmitter emitter = particles.AddEmitter(xml);
+        emitter.Enable();
+        for (int i = 0; i < 4; i++) emitter.Update(Step(0.1));
+        FWParticle particle = (FWParticle)((System.Collections.IList)GamesTests.Field(((System.Collections.IList)GamesTests.Field(emitter, "m_lScripts"))[0], "m_Particles"))[0];
+        Assert.Equal(30f, particle.m_xSize);
+        Assert.InRange(particle.m_ySize, 10f, 20f);
+
+        Assert.Null(particles.AddEmitter(xml));
+        Assert.Single(((System.Collections.IList)GamesTests.Field(particles.Game.Components, "m_List")).OfType<FWParticleEmitter>());
+    }
+
+    [Fact]
+    public void LogLinesOutsideAnyFunctionAreWritten()
+    {
+        int id = 0;
+        Exception error = null;
+        Thread thread = new Thread(() =>
+        {
+            id = FWDebug.ProcessID;
+            try
+            {
+                FWDebug.WriteLine("first line");
+                FWDebug.Write("second");
+                FWDebug.WriteEndLine();
+                FWDebug.WriteLine(true, "third line");
+            }
+            catch (Exception e) { error = e; }
+        });
+        thread.Start();
+        thread.Join();
+        Assert.Null(error);
+        string log = Directory.GetFiles(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData) + "/Selnenia Entertainment/My Ivy League Baby/Logs", "Log_*_" + id + ".rtf").Single();
+        string text;
+        using (FileStream f = new FileStream(log, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
+            text = new StreamReader(f).ReadToEnd();
+        Assert.Contains("first line\\par", text);
+        Assert.Contains("second", text);
+        Assert.Contains("third line\\par", text);
     }
 }

@@ -19,6 +19,7 @@ namespace CYNORIA {
 		}
 
 		private static SortedList<int, LogStruct> m_Logs = new SortedList<int, LogStruct>();
+		private static object m_Lock = new object();
 
 
 		public static int DebugLevel {
@@ -100,7 +101,11 @@ namespace CYNORIA {
 			LogStruct ls = new LogStruct();
 			ls.ID = ProcessID;
 
-			m_Logs.Add(ls.ID, ls);
+			lock (m_Lock) {
+				SortedList<int, LogStruct> logs = new SortedList<int, LogStruct>(m_Logs);
+				logs.Add(ls.ID, ls);
+				m_Logs = logs;
+			}
 			string file = "Log_" + m_BaseTime.ToString("yyyy_MM_ddTHH_mm_ss") + "_" + ls.ID + ".rtf";
 			try {
 				string dir = string.Format("{0}/Selnenia Entertainment/My Ivy League Baby/Logs",
@@ -221,7 +226,7 @@ namespace CYNORIA {
 			}
 
 			lock (m_Logs) {
-				if (m_Logs[ProcessID].List[m_Logs[ProcessID].List.Count - 1].DebugLevel <= DebugLevel) {
+				if (m_Logs[ProcessID].List.Count == 0 || m_Logs[ProcessID].List[m_Logs[ProcessID].List.Count - 1].DebugLevel <= DebugLevel) {
 					m_Logs[ProcessID].Log.WriteLine(s + @"\par");
 				}
 			}
@@ -238,7 +243,7 @@ namespace CYNORIA {
 			}
 
 			lock (m_Logs) {
-				if (m_Logs[ProcessID].List[m_Logs[ProcessID].List.Count - 1].DebugLevel <= DebugLevel) {
+				if (m_Logs[ProcessID].List.Count == 0 || m_Logs[ProcessID].List[m_Logs[ProcessID].List.Count - 1].DebugLevel <= DebugLevel) {
 					m_Logs[ProcessID].Log.WriteLine(s);
 				}
 			}
@@ -250,8 +255,12 @@ namespace CYNORIA {
 				return;
 			}
 
+			if (!m_Logs.ContainsKey(ProcessID)) {
+				Start(m_Level);
+			}
+
 			lock (m_Logs) {
-				if (m_Logs[ProcessID].List[m_Logs[ProcessID].List.Count - 1].DebugLevel <= DebugLevel) {
+				if (m_Logs[ProcessID].List.Count == 0 || m_Logs[ProcessID].List[m_Logs[ProcessID].List.Count - 1].DebugLevel <= DebugLevel) {
 					m_Logs[ProcessID].Log.WriteLine(@"\par");
 				}
 			}
@@ -268,7 +277,7 @@ namespace CYNORIA {
 			}
 
 			lock (m_Logs) {
-				if (m_Logs[ProcessID].List[m_Logs[ProcessID].List.Count - 1].DebugLevel <= DebugLevel) {
+				if (m_Logs[ProcessID].List.Count == 0 || m_Logs[ProcessID].List[m_Logs[ProcessID].List.Count - 1].DebugLevel <= DebugLevel) {
 					if (b) {
 						m_Logs[ProcessID].Log.WriteLine(s + @"\par");
 					}

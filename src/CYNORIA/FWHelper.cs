@@ -37,7 +37,7 @@ namespace CYNORIA
                 int last = s.IndexOf(')', index);
                 string newString = s.Substring(index, last - index);
                 double result = _AlgebraValue(newString);
-                s = s.Replace("(" + newString + ")", result.ToString(CultureInfo.InvariantCulture));
+                s = s.Replace("(" + newString + ")", result.ToString("0.###############", CultureInfo.InvariantCulture));
             }
 
             string number = "";
@@ -136,7 +136,7 @@ namespace CYNORIA
                 int pos = sTemp.IndexOf("RND(");
                 int end = sTemp.IndexOf(")", pos) - (pos - 1);
                 string stemp2 = sTemp.Substring(pos, end);
-                sTemp = sTemp.Replace(stemp2, HandleRandomString(stemp2));
+                sTemp = sTemp.Substring(0, pos) + HandleRandomString(stemp2) + sTemp.Substring(pos + end);
             }
 
             return _AlgebraValue(m_SystemVariables.ReplaceVariables(sTemp));
@@ -347,7 +347,7 @@ namespace CYNORIA
         }
         public static int IntRandom(int min, int max)
         {
-            if (min <= 0)
+            if (min == 0)
             {
                 return m_Random.Next(max);
             }

@@ -291,13 +291,13 @@ namespace CYNORIA
             base.Execute(part);
             if (IsSetType)
             {
-                part.m_xSize = m_xSize.GetFloat;
-                part.m_ySize = m_ySize.GetFloat;
+                if (m_xSize.IsNumber) part.m_xSize = m_xSize.GetFloat;
+                if (m_ySize.IsNumber) part.m_ySize = m_ySize.GetFloat;
             }
             else
             {
-                part.m_xSizeStep = (m_xSize.GetFloat - part.m_xSize) / m_fFadeTime;
-                part.m_ySizeStep = (m_ySize.GetFloat - part.m_ySize) / m_fFadeTime;
+                part.m_xSizeStep = m_xSize.IsNumber ? (m_xSize.GetFloat - part.m_xSize) / m_fFadeTime : 0.0f;
+                part.m_ySizeStep = m_ySize.IsNumber ? (m_ySize.GetFloat - part.m_ySize) / m_fFadeTime : 0.0f;
             }
         }
     }

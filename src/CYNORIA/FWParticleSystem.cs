@@ -49,7 +49,7 @@ namespace CYNORIA
 			}
 
 			// Create the particle system.
-			FWParticleEmitter pe;
+			FWParticleEmitter pe = null;
 			try
 			{
 				pe = new FWParticleEmitter(Game, m_fXScale, m_fYScale, xml);
@@ -57,6 +57,8 @@ namespace CYNORIA
 			}
 			catch (Exception e)
 			{
+				if (pe != null)
+					pe.Dispose();
 				FWDebug.Error(e);
 				return null;
 			}

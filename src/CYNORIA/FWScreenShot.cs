@@ -40,9 +40,10 @@ namespace CYNORIA
                 if (m_FWInput.IsKeyDown(Keys.LeftControl) || m_FWInput.IsKeyDown(Keys.RightControl))
                 {
                     // Take the screenshot.
+                    Microsoft.Xna.Framework.Graphics.ResolveTexture2D resolveTexture = null;
                     try
                     {
-                        Microsoft.Xna.Framework.Graphics.ResolveTexture2D resolveTexture = new Microsoft.Xna.Framework.Graphics.ResolveTexture2D(Game.GraphicsDevice, Game.GraphicsDevice.Viewport.Width, Game.GraphicsDevice.Viewport.Height, 1, Game.GraphicsDevice.PresentationParameters.BackBufferFormat);
+                        resolveTexture = new Microsoft.Xna.Framework.Graphics.ResolveTexture2D(Game.GraphicsDevice, Game.GraphicsDevice.Viewport.Width, Game.GraphicsDevice.Viewport.Height, 1, Game.GraphicsDevice.PresentationParameters.BackBufferFormat);
                         Game.GraphicsDevice.ResolveBackBuffer(resolveTexture);
                         if (!System.IO.Directory.Exists("ScreenShots"))
                         {
@@ -54,6 +55,8 @@ namespace CYNORIA
                     }
                     catch
                     {
+                        if (resolveTexture != null)
+                            resolveTexture.Dispose();
                         FWDebug.Error("Failed to write screenshot.");
                     }
                 }

@@ -491,7 +491,7 @@ namespace TorvaVel
             {
                 Seconds = m_DisplaySeconds;
             }
-            m_FramePercent = m_Seconds / m_DisplaySeconds;
+            m_FramePercent = m_DisplaySeconds > 0 ? m_Seconds / m_DisplaySeconds : 1.0f;
 
 
             if (m_StartRotation != m_TargetRotation)

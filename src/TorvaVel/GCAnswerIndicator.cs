@@ -317,9 +317,9 @@ namespace TorvaVel
             }
 
             m_fBounce += (float)gameTime.ElapsedGameTime.TotalSeconds * 6.0f;
-            if (m_fBounce >= 360)
+            if (m_fBounce >= MathHelper.TwoPi)
             {
-                m_fBounce -= 360;
+                m_fBounce -= MathHelper.TwoPi;
             }
             m_v2ActualPos.Y = m_v2Position.Y + (float)Math.Sin(m_fBounce) * 2.0f;
 
@@ -335,7 +335,7 @@ namespace TorvaVel
                 if (m_fPointsTime < FADETIME)
                 {
                     Vector4 cFade = m_cPointsColor.ToVector4();
-                    cFade.W -= 1.0f - (1.0f * (m_fPointsTime / FADETIME));
+                    cFade.W = m_fPointsTime / FADETIME;
                     m_cPointsColor = new Color(cFade);
                 }
             }

@@ -433,6 +433,7 @@ namespace TorvaVel
 		{
 			GameTorvaVel game = ( GameTorvaVel )data;
 			game.ChangeGames();
+			game.m_bGameLoading = false;
 		}
 
 		public void ChangeGames()
@@ -568,8 +569,6 @@ namespace TorvaVel
 			if ( m_sCurrentGameFile.Contains( "tutorial" ) )
 				PostInitGame();
 
-			m_bGameLoading = false;
-
 			m_CurrentGame.Enabled = true;
 			m_CurrentGame.Visible = true;
 		}
@@ -597,9 +596,9 @@ namespace TorvaVel
 					totalCount++;
 
 				if ( element.HasAttribute( "stage" ) )
-					sl.Add( element.GetAttribute( "stage" ) + element.GetAttribute( "text" ), file );
+					sl[ element.GetAttribute( "stage" ) + element.GetAttribute( "text" ) ] = file;
 				else
-					sl.Add( "1" + element.GetAttribute( "text" ), file );
+					sl[ "1" + element.GetAttribute( "text" ) ] = file;
 			}
 
 			win.YPos = -( ( totalCount * 40 ) + GAMEBUTTONHEIGHT + GAMEBUTTONBUFFER );

@@ -280,6 +280,11 @@ namespace TorvaVel
                 {
                     m_fwFont.Dispose();
                 }
+
+                if (m_BackgroundSprite != null)
+                {
+                    m_BackgroundSprite.Dispose();
+                }
             }
             base.Dispose(disposing);
         }

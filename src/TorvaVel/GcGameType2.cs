@@ -70,6 +70,8 @@ namespace TorvaVel
                 ClearLettersList();
                 ClearPositionsList();
                 ClearAnimationsList();
+                if (m_finish != null)
+                    m_finish.Dispose();
             }
 
             base.Dispose(disposing);
@@ -182,7 +184,7 @@ namespace TorvaVel
                     r.Width = (int)width;
                     r.Height = m_fwFont.LineHeight;
                     m_fwFont.DrawText(m_SpriteBatch, l.Word, r, CYNORIA.FWText.HorizJust.Left, CYNORIA.FWText.VertJust.Top, m_cFontColor, m_fFontScale);
-                    m_fwFont.DrawText(m_SpriteBatch, l.Word.Substring(0, 1), r, CYNORIA.FWText.HorizJust.Left, CYNORIA.FWText.VertJust.Top, l.Color, m_fFontScale);
+                    m_fwFont.DrawText(m_SpriteBatch, l.Word.Substring(0, Math.Min(1, l.Word.Length)), r, CYNORIA.FWText.HorizJust.Left, CYNORIA.FWText.VertJust.Top, l.Color, m_fFontScale);
                 }
             }
 

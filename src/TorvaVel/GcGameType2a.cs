@@ -266,6 +266,8 @@ namespace TorvaVel
                 ClearLettersList();
                 ClearPositionsList();
                 ClearAnimationsList();
+                if (m_finish != null)
+                    m_finish.Dispose();
             }
             base.Dispose(disposing);
         }

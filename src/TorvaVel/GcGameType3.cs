@@ -112,7 +112,7 @@ namespace TorvaVel
                                 {
                                     m_iLineHeight = (int)(m_fwFont.LineHeight * m_fFontScale);
                                 }
-                                if ((m_iLine + m_fwFont.LineHeight) > m_ScreenHeight)
+                                if ((m_iLine + m_fwFont.LineHeight * m_fFontScale) > m_ScreenHeight)
                                 {
                                     m_iLine = 0;
                                     ClearObjectsList();

@@ -469,6 +469,7 @@ namespace TorvaVel
             catch (Exception e)
             {
                 CYNORIA.FWDebug.Error(e);
+                throw new Exception("Failed to load the GcGameType8 XmlFile.", e);
             }
 
             base.Initialize();
@@ -542,7 +543,8 @@ namespace TorvaVel
                     iLast = CYNORIA.FWHelper.IntRandom(
                         m_GameLevel.ObjectCount - m_GameLevel.Range > 0 ? m_GameLevel.ObjectCount - m_GameLevel.Range : 1,
                         m_GameLevel.ObjectCount + 1);
-                } while (iLast == iLast2);
+                } while (iLast == iLast2 && m_GameLevel.ObjectCount > 1 && m_GameLevel.Range > 0);
+                iLast2 = iLast;
 
                 if (CYNORIA.FWHelper.FloatRandom(0.0f, 1.0f) <= 0.6f)
                     m_lObjectCounts.Insert(0, iLast);
@@ -852,7 +854,7 @@ namespace TorvaVel
         }
         protected void AnswerClicked(int iValue)
         {
-            if (m_iLastGuess == 0)
+            if (m_iLastGuess == 0 && m_eGameState == GC8GameState.PLAYING)
             {
                 #region ANSWER PROCESS
 
@@ -893,8 +895,12 @@ namespace TorvaVel
                 }
             }
             else if (iDif < 0)
+            {
+                foreach (GCAnswerIndicator indicator in m_lAnswerIndicators.GetRange(m_lAnswerIndicators.Count + iDif, -iDif))
+                    indicator.Dispose();
                 m_lAnswerIndicators.RemoveRange
                     (m_lAnswerIndicators.Count - Math.Abs(iDif), Math.Abs(iDif));
+            }
 
             foreach (GCAnswerIndicator indicator in m_lAnswerIndicators)
                 indicator.Full = false;
@@ -913,8 +919,12 @@ namespace TorvaVel
                 }
             }
             else if (iDif < 0)
+            {
+                foreach (GCAnswerIndicator indicator in m_lLivesIndicators.GetRange(m_lLivesIndicators.Count + iDif, -iDif))
+                    indicator.Dispose();
                 m_lLivesIndicators.RemoveRange
                     (m_lLivesIndicators.Count - Math.Abs(iDif), Math.Abs(iDif));
+            }
 
             foreach (GCAnswerIndicator indicator in m_lLivesIndicators)
                 indicator.Full = true;

@@ -332,6 +332,8 @@ namespace TorvaVel
             }
             else if (iCountChange < 0)
             {
+                foreach (GCAnswerIndicator oIndicator in m_lAnswerIndicators.GetRange(m_lAnswerIndicators.Count + iCountChange, -iCountChange))
+                    oIndicator.Dispose();
                 m_lAnswerIndicators.RemoveRange(m_lAnswerIndicators.Count - Math.Abs(iCountChange), Math.Abs(iCountChange));
             }
             foreach (GCAnswerIndicator oIndicator in m_lAnswerIndicators)
@@ -352,6 +354,8 @@ namespace TorvaVel
             }
             else if (iCountChange < 0)
             {
+                foreach (GCAnswerIndicator oIndicator in m_lLivesIndicators.GetRange(m_lLivesIndicators.Count + iCountChange, -iCountChange))
+                    oIndicator.Dispose();
                 m_lLivesIndicators.RemoveRange(m_lLivesIndicators.Count - Math.Abs(iCountChange), Math.Abs(iCountChange));
             }
             foreach (GCAnswerIndicator oIndicator in m_lLivesIndicators)
@@ -453,11 +457,13 @@ namespace TorvaVel
                                     if (m_sAnswer.Length == m_SpellObject.Text.Length)
                                     {
                                         SetGameState(GC9GameState.CORRECT, "", 0.75f);
+                                        break;
                                     }
                                 }
                                 else
                                 {
                                     SetGameState(GC9GameState.WRONG, "", 0);
+                                    break;
                                 }
                             }
                         }

@@ -38,7 +38,7 @@ namespace TorvaVel
                 {
                     FWDebug.Info("Parse command line.");
                     
-                    string arg = args[0].ToLower().Trim().Substring( 0, 2 );
+                    string arg = args[0].ToLower().Trim().PadRight( 2 ).Substring( 0, 2 );
 
                     switch( arg )
                     {

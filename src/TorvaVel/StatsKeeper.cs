@@ -698,7 +698,9 @@ namespace TorvaVel
 
         public void AddGroup(string sGroup)
         {
+            GroupRecord current = m_GameRecord.m_GroupRecord;
             m_GameRecord.CreateGroup(sGroup);
+            m_GameRecord.m_GroupRecord = current;
         }
 
         public override void Initialize()

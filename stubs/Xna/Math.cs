@@ -79,6 +79,7 @@ namespace Microsoft.Xna.Framework
 
     public static class MathHelper
     {
+        public const float TwoPi = (float)(Math.PI * 2);
         public static float ToRadians(float degrees) { return degrees * (float)Math.PI / 180f; }
         public static float Clamp(float value, float min, float max) { return value < min ? min : (value > max ? max : value); }
         public static float Distance(float a, float b) { return Math.Abs(a - b); }

@@ -110,10 +110,13 @@ public class FWAudioStorage : GameComponent, IFWAudioStorage {
 	protected bool LoadAudioEngine(string audioEngine, string file) {
 		if (m_EngineIds.ContainsKey(audioEngine)) { return true; }
 		
+		PSAudioEngine engine=null;
 		try {
-			m_Engines.Add(file,new PSAudioEngine(file));
+			engine=new PSAudioEngine(file);
+			m_Engines.Add(file,engine);
 			m_EngineIds.Add(audioEngine,file);
 		} catch (Exception e) {
+			if (engine!=null) { engine.Dispose(); }
 			FWDebug.Error("Failed to load audio engine "+audioEngine);
 			FWDebug.Error("Message: "+e.Message);
 			return false; }

@@ -293,7 +293,7 @@ namespace CYNORIA.FWGui
                 string sWindow = path.Substring(pos + 1);
                 string sParent = path.Substring(0, pos);
 
-                return m_slObjectList[sParent].GetObject(sWindow);
+                return m_slObjectList.ContainsKey(sParent) ? m_slObjectList[sParent].GetObject(sWindow) : null;
             }
 
             //Search via single key

@@ -209,7 +209,7 @@ namespace CYNORIA.FWGui
 				string sNext	= path.Substring(delim + 1);
 				string sChild	= path.Substring(0, delim);
 
-				return (m_Children[sChild]).GetObject(sNext);
+				return m_Children.ContainsKey(sChild) ? m_Children[sChild].GetObject(sNext) : null;
 			}
 
 			// Found child, return it

@@ -21,7 +21,7 @@ namespace CYNORIA.FWGui
 
         public string Text { get { return m_sText; } set { m_sText = value; CreateTextLine(); } }
         public FWTextBuffer TextBuffer { get { return m_TextBuffer; } set { m_TextBuffer = value; } }
-        public bool IsReadOnly { get { return m_bReadOnly; } set { m_bReadOnly = true; } }
+        public bool IsReadOnly { get { return m_bReadOnly; } set { m_bReadOnly = value; } }
         public HorizJust HAlign { get { return m_hAlign; } set { m_hAlign = value; if (m_hAlign == HorizJust.Center) { m_bReadOnly = true; } } }
 
 

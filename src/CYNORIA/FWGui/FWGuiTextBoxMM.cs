@@ -219,6 +219,10 @@ namespace CYNORIA.FWGui
 
                 } while (size.X < m_TextSpace.Width);
 
+                // A word wider than the line stands on a line of its own.
+                if (iLineWidth == 1 && iCount > 1 && sText[StartPos + 1] != ' ')
+                    iLineWidth = iCount;
+
                 FWGuiMMLineItem line = new FWGuiMMLineItem();
 
                 line.m_sText = sText.Substring(StartPos, iLineWidth);

@@ -124,8 +124,8 @@ namespace CYNORIA.FWGui
 			if (m_bMoving)
 			{
 				Point pMouse = m_Input.GetMouseMovement();
-				XPos += pMouse.X;
-				YPos += pMouse.Y;
+				m_ObjectSpace.X += pMouse.X;
+				m_ObjectSpace.Y += pMouse.Y;
 			}
 
 		}

@@ -40,7 +40,8 @@ namespace CYNORIA.FWGui
         {
             if (disposing)
             {
-                m_Texture.Dispose();
+                if (m_Texture != null)
+                    m_Texture.Dispose();
             }
 
             base.Dispose(disposing);

@@ -77,6 +77,7 @@ namespace CYNORIA.FWText
 			if ( disposing )
 			{
 				m_slFonts.Clear();
+				m_ContentManger.Unload();
 			}
 
 			base.Dispose( disposing );

@@ -115,7 +115,7 @@ public void NextFrameNoLoop(ref int frame) {
 	}
 
 public void Update(GameTime gameTime, ref float seconds, ref int frame) {
-	if (seconds==0f && m_Frames[frame].m_sSound!=null) { m_Audio.PlaySound(m_Frames[frame].m_sSound); }
+	if (seconds==0f && m_Frames[frame].m_sSound!=null && this.PlaySounds != FWTextureSounds.MUTE) { m_Audio.PlaySound(m_Frames[frame].m_sSound); }
 	seconds+=(float)gameTime.ElapsedGameTime.TotalSeconds;
 	if (seconds>=m_Frames[frame].m_fSeconds) {
 		seconds-=m_Frames[frame].m_fSeconds;
