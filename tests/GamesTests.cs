@@ -109,6 +109,17 @@ public class GamesTests
 
     static string State() { return Field(Current(), "m_eGameState").ToString(); }
 
+    /// <summary>The game's components, which the stand-in keeps in a list of its own.</summary>
+    internal static System.Collections.IList Components(Microsoft.Xna.Framework.Game game) { return (System.Collections.IList)Field(game.Components, "m_List"); }
+
+    /// <summary>Waits for the next level's single life, then checks that the life it dropped let go of its texture.</summary>
+    static void AssertTheDroppedLifeIsReleased(GameTorvaVel game, object life)
+    {
+        Wait(() => ((System.Collections.IList)Field(Current(), "m_lLivesIndicators")).Count == 1);
+        System.Collections.IList components = Components(game);
+        lock (components) Assert.DoesNotContain(Field(life, "m_tEmpty"), components.Cast<object>());
+    }
+
     /// <summary>Waits for what should follow, telling the game's state and cues if it does not.</summary>
     static void Wait(Func<bool> condition) { Xdo.Until(condition, () => string.Join(",", Cues())); }
 
@@ -140,7 +151,7 @@ public class GamesTests
             Xdo.Until(() => Current() is GcGameType2);
             Assert.Null(particles.GetEmitter("MouseEmitter"));
 
-            System.Collections.IList components = (System.Collections.IList)Field(game.Components, "m_List");
+            System.Collections.IList components = Components(game);
             foreach (string next in new[] { "Find the Letter", "ABC" })                 // each game leaves none of its animations behind
             {
                 ClickOn(games);
@@ -529,9 +540,7 @@ public class GamesTests
                 Assert.DoesNotContain("Correct", Cues());
                 object life = ((System.Collections.IList)Field(Current(), "m_lLivesIndicators"))[1];
                 Key(count.ToString());
-                Wait(() => ((System.Collections.IList)Field(Current(), "m_lLivesIndicators")).Count == 1);   // the next level has one life
-                System.Collections.IList components = (System.Collections.IList)Field(game.Components, "m_List");
-                lock (components) Assert.DoesNotContain(Field(life, "m_tEmpty"), components.Cast<object>());
+                AssertTheDroppedLifeIsReleased(game, life);                    // the next level has one life
             });
         }
         finally { File.Delete("Games/zzHowMany.xml"); }
@@ -570,9 +579,7 @@ public class GamesTests
                 Wait(() => State() == "PLAYING");
                 object life = ((System.Collections.IList)Field(Current(), "m_lLivesIndicators"))[1];
                 Key(string.Join(" ", word.ToCharArray()));
-                Wait(() => ((System.Collections.IList)Field(Current(), "m_lLivesIndicators")).Count == 1);   // the next level has one life
-                System.Collections.IList components = (System.Collections.IList)Field(game.Components, "m_List");
-                lock (components) Assert.DoesNotContain(Field(life, "m_tEmpty"), components.Cast<object>());
+                AssertTheDroppedLifeIsReleased(game, life);                    // the next level has one life
             });
         }
         finally { File.Delete("Games/zzTwoLevels.xml"); }

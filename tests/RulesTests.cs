@@ -85,7 +85,7 @@ public class RulesTests
         XmlDocument doc = new XmlDocument();
         doc.LoadXml("<frame seconds=\"0\"><startPosition x=\"0\" y=\"0\" width=\"10\" height=\"10\" /><targetPosition x=\"100\" y=\"50\" width=\"10\" height=\"10\" /></frame>");
         AnimationFrame frame = new AnimationFrame(new GcGameType1(game, doc, "x"), doc.DocumentElement);
-        frame.Update(new GameTime { ElapsedGameTime = TimeSpan.FromSeconds(0.1) });
+        frame.Update(SoundAndEffectRulesTests.Step(0.1));
         Assert.Equal(new Rectangle(100, 50, 10, 10), frame.Position);
     }
 
@@ -99,12 +99,12 @@ public class RulesTests
         typeof(FWTextureStorage).GetMethod("LoadContent", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).Invoke(textures, null);   // as the game's graphics load
         GCAnswerIndicator indicator = new GCAnswerIndicator(game, SoundAndEffectRulesTests.Xml("<answerIndicator emptyImg=\"Textures/Shape\" startPos=\"(40,570)\" />"), 0);
         float bounce = (float)GamesTests.Field(indicator, "m_fBounce");
-        indicator.Update(new GameTime { ElapsedGameTime = TimeSpan.FromSeconds(60) });      // the bounce angle passes 360
+        indicator.Update(SoundAndEffectRulesTests.Step(60));      // the bounce angle passes 360
         Assert.Equal(570 + 2 * Math.Sin(bounce + 360f), ((Vector2)GamesTests.Field(indicator, "m_v2ActualPos")).Y, 2);
 
         indicator.ShowPoints(null, Vector2.Zero, 1, Microsoft.Xna.Framework.Graphics.Color.White, "10");
-        indicator.Update(new GameTime { ElapsedGameTime = TimeSpan.FromSeconds(2.5) });
-        indicator.Update(new GameTime { ElapsedGameTime = TimeSpan.FromSeconds(0.25) });
+        indicator.Update(SoundAndEffectRulesTests.Step(2.5));
+        indicator.Update(SoundAndEffectRulesTests.Step(0.25));
         Assert.InRange(((Microsoft.Xna.Framework.Graphics.Color)GamesTests.Field(indicator, "m_cPointsColor")).A, 60, 66);   // a quarter of the last second left
     }
 }
@@ -118,7 +118,7 @@ public class SoundAndEffectRulesTests
         return doc.DocumentElement;
     }
 
-    static GameTime Step(double seconds) { return new GameTime { ElapsedGameTime = TimeSpan.FromSeconds(seconds) }; }
+    internal static GameTime Step(double seconds) { return new GameTime { ElapsedGameTime = TimeSpan.FromSeconds(seconds) }; }
 
     /// <summary>A game with the audio storage and the shipped sound banks, as GcBaseGame loads them; cues are written to the writer.</summary>
     static FWAudioStorage Audio(Game game, StringWriter cues)
@@ -260,7 +260,7 @@ public class SoundAndEffectRulesTests
         Assert.InRange(particle.m_ySize, 10f, 20f);
 
         Assert.Null(particles.AddEmitter(xml));
-        Assert.Single(((System.Collections.IList)GamesTests.Field(particles.Game.Components, "m_List")).OfType<FWParticleEmitter>());
+        Assert.Single(GamesTests.Components(particles.Game).OfType<FWParticleEmitter>());
     }
 
     [Fact]

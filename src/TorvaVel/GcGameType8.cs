@@ -896,7 +896,7 @@ namespace TorvaVel
             }
             else if (iDif < 0)
             {
-                foreach (GCAnswerIndicator indicator in m_lAnswerIndicators.GetRange(m_lAnswerIndicators.Count + iDif, -iDif))
+                foreach (GCAnswerIndicator indicator in m_lAnswerIndicators.GetRange(m_lAnswerIndicators.Count - Math.Abs(iDif), Math.Abs(iDif)))
                     indicator.Dispose();
                 m_lAnswerIndicators.RemoveRange
                     (m_lAnswerIndicators.Count - Math.Abs(iDif), Math.Abs(iDif));
@@ -920,7 +920,7 @@ namespace TorvaVel
             }
             else if (iDif < 0)
             {
-                foreach (GCAnswerIndicator indicator in m_lLivesIndicators.GetRange(m_lLivesIndicators.Count + iDif, -iDif))
+                foreach (GCAnswerIndicator indicator in m_lLivesIndicators.GetRange(m_lLivesIndicators.Count - Math.Abs(iDif), Math.Abs(iDif)))
                     indicator.Dispose();
                 m_lLivesIndicators.RemoveRange
                     (m_lLivesIndicators.Count - Math.Abs(iDif), Math.Abs(iDif));

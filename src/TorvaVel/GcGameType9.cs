@@ -332,7 +332,7 @@ namespace TorvaVel
             }
             else if (iCountChange < 0)
             {
-                foreach (GCAnswerIndicator oIndicator in m_lAnswerIndicators.GetRange(m_lAnswerIndicators.Count + iCountChange, -iCountChange))
+                foreach (GCAnswerIndicator oIndicator in m_lAnswerIndicators.GetRange(m_lAnswerIndicators.Count - Math.Abs(iCountChange), Math.Abs(iCountChange)))
                     oIndicator.Dispose();
                 m_lAnswerIndicators.RemoveRange(m_lAnswerIndicators.Count - Math.Abs(iCountChange), Math.Abs(iCountChange));
             }
@@ -354,7 +354,7 @@ namespace TorvaVel
             }
             else if (iCountChange < 0)
             {
-                foreach (GCAnswerIndicator oIndicator in m_lLivesIndicators.GetRange(m_lLivesIndicators.Count + iCountChange, -iCountChange))
+                foreach (GCAnswerIndicator oIndicator in m_lLivesIndicators.GetRange(m_lLivesIndicators.Count - Math.Abs(iCountChange), Math.Abs(iCountChange)))
                     oIndicator.Dispose();
                 m_lLivesIndicators.RemoveRange(m_lLivesIndicators.Count - Math.Abs(iCountChange), Math.Abs(iCountChange));
             }
